@@ -1,0 +1,28 @@
+using SetupMigration.Interfaces;
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.Composition;
+
+namespace SetupMigration.Extensions
+{
+    [Export(typeof(ISetupMigrationExtension))]
+    public class VALNODEXExtension : ISetupMigrationExtension
+    {
+        public void SetRegistration(ISetupMigrationRegistration registration)
+        {
+            // Registers the converter under the node path "/Clients/NPR"; a converter takes effect
+            // only for the node path it is registered with here.
+            registration.SetConverter(new ClientsNVRNPRConverter(), @"/Clients/NPR");
+        }
+
+        internal class ClientsNVRNPRConverter : ISetupMigrationSoftwareConverter
+        {
+            public override ExtConversionResult Convert(Guid NodeID, Dictionary<string, MigrationVariant> Mapping)
+            {
+                // Passes the incoming mapping through unchanged, requests no walkthrough, and
+                // sends an empty message.
+                return new ExtConversionResult(new MigrationMapping(Mapping), ExtConversionWalkthrough.No, "");
+            }
+        }
+    }
+}
