@@ -16,9 +16,9 @@ namespace SetupMigration.Extensions
             public override ExtConversionResult Convert(Guid NodeID, Dictionary<string, MigrationVariant> Mapping)
             {
                 // Each section's values pass through unchanged by wrapping the incoming mapping;
-                // the node ID is ignored and an empty message with Continue lets migration
+                // the node ID is ignored and an empty message with Conversion lets migration
                 // proceed.
-                return new ExtConversionResult(new MigrationMapping(Mapping), ExtConversionWalkthrough.Continue, "");
+                return new ExtConversionResult(new MigrationMapping(Mapping), ExtConversionWalkthrough.Conversion, "");
             }
         }
 

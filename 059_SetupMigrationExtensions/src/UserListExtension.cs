@@ -44,12 +44,12 @@ namespace SetupMigration.Extensions
                             {
                                 string encpw = DBIHelperFunctions.InternalEncodeString(defpw, null);
                                 //if admin, reset password to factory default 'masterkey'
-                                Results.Add(Item.Key, MigrationVariant.Create(encpw, ElleviaNodeType.DBRTString), new MigrationNote() { NoteType = MigrationNote.Type.Info, Message = "Password of admin changed to default value. Reenter password in G-Set." });
+                                Results.Add(Item.Key, MigrationVariant.Create(encpw, ElleviaNodeType.ElleviaString), new MigrationNote() { NoteType = MigrationNote.Type.Info, Message = "Password of admin changed to default value. Reenter password in G-Set." });
                             }
                             else
                             {
                                 // else use old password
-                                Results.Add(Item.Key, MigrationVariant.Create(Item.Value.Value.StringValue, ElleviaNodeType.DBRTString), new MigrationNote() { NoteType = MigrationNote.Type.Warning, Message = "Password cannot be converted, user unable to login until reentering of password in G-Set." });
+                                Results.Add(Item.Key, MigrationVariant.Create(Item.Value.Value.StringValue, ElleviaNodeType.ElleviaString), new MigrationNote() { NoteType = MigrationNote.Type.Failed, Message = "Password cannot be converted, user unable to login until reentering of password in G-Set." });
                             }
 
                         }
@@ -57,12 +57,12 @@ namespace SetupMigration.Extensions
                         {
                             // Only bit value 32 is cleared and the other rights are kept. For
                             // example, 35 becomes 3.
-                            Results.Add(Item.Key, MigrationVariant.Create(Item.Value.Value.Int32Value & ~32, ElleviaNodeType.DBRTInt32), new MigrationNote() { NoteType = MigrationNote.Type.Attention, Message = "UserRight CWAT has been removed in G-Core" });
+                            Results.Add(Item.Key, MigrationVariant.Create(Item.Value.Value.Int32Value & ~32, ElleviaNodeType.ElleviaInt32), new MigrationNote() { NoteType = MigrationNote.Type.Useless, Message = "UserRight CWAT has been removed in G-Core" });
                         }
                         else if (StringEx.Contains(Item.Key, "BlockMotionPrivacyZones", StringComparison.CurrentCultureIgnoreCase))
                         {
                             // The value is carried over unchanged; only the note is added.
-                            Results.Add(Item.Key, Item.Value, new MigrationNote() { NoteType = MigrationNote.Type.Milestone, Message = "Motion privacy masking removed from user settings in G-Core" });
+                            Results.Add(Item.Key, Item.Value, new MigrationNote() { NoteType = MigrationNote.Type.Useless, Message = "Motion privacy masking removed from user settings in G-Core" });
                         }
                         else
                         {
@@ -78,8 +78,8 @@ namespace SetupMigration.Extensions
                     if (Debugger.IsAttached) Debugger.Break();
                     throw;
                 }
-                // The result always continues the walkthrough, with an empty message.
-                return new ExtConversionResult(Results, ExtConversionWalkthrough.Continue, "");
+                // The result is always a plain conversion, with an empty message.
+                return new ExtConversionResult(Results, ExtConversionWalkthrough.Conversion, "");
             }
 
         }

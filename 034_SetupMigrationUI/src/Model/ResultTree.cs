@@ -158,7 +158,7 @@ namespace SetupMigration.UI.Model {
             /// <summary>
             /// Merges all output mappings into one. The first mapping that holds a key wins, so
             /// duplicates that come later are dropped. onlyNoteable keeps only values that carry a
-            /// note, and ignoreUselessFailed drops values noted as Attention or Failed.
+            /// note, and ignoreUselessFailed drops values noted as Useless or Failed.
             /// </summary>
             private static MigrationMapping GetIsComponentPartValues(IntermediateSetupComponentPart iSComponentPart, Boolean onlyNoteable, Boolean ignoreUselessFailed) {
                 var result = new MigrationMapping();
@@ -167,7 +167,7 @@ namespace SetupMigration.UI.Model {
                 }
                 iSComponentPart.OutputMappings.ForEach(outputMapping => {
                     foreach(var variant in outputMapping) {
-                        if(variant.Value.Variant != null && (onlyNoteable == false || variant.Value.Note != null) && (ignoreUselessFailed == false || variant.Value.Note == null || variant.Value.Note.NoteType != MigrationNote.Type.Attention && variant.Value.Note.NoteType != MigrationNote.Type.Failed) && result.ContainsKey(variant.Key) == false) {
+                        if(variant.Value.Variant != null && (onlyNoteable == false || variant.Value.Note != null) && (ignoreUselessFailed == false || variant.Value.Note == null || variant.Value.Note.NoteType != MigrationNote.Type.Useless && variant.Value.Note.NoteType != MigrationNote.Type.Failed) && result.ContainsKey(variant.Key) == false) {
                             result.Add(variant);
                         }
                     }
@@ -188,7 +188,7 @@ namespace SetupMigration.UI.Model {
                             return String.Empty;
                         } else {
                             // The percentage is the share of the input values that were converted
-                            // without an Attention or Failed note, capped at 100%. For example, 8
+                            // without a Useless or Failed note, capped at 100%. For example, 8
                             // of 10 gives "80.00 %". Zero inputs produce NaN when nothing was
                             // converted, which shows as 0%, or infinity otherwise, which the cap
                             // turns into 100%.

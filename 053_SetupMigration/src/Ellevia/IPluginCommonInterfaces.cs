@@ -46,4 +46,21 @@ namespace Ellevia
                                  [MarshalAs(UnmanagedType.BStr)]
                                  out String Result);
     }
+
+    [ComVisible(true)]
+    [Guid("6E0D1C4A-3B52-4F8E-9C2D-7A1B0E5F4C21"),
+     InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    public interface IPluginSettings
+    {
+        /// <summary>
+        /// PreserveSig returns the raw HRESULT; value comes back as a BSTR.
+        /// </summary>
+        [PreserveSig]
+        Int32 ReadString([In]
+                         [MarshalAs(UnmanagedType.BStr)]
+                         String name,
+                         [Out]
+                         [MarshalAs(UnmanagedType.BStr)]
+                         out String value);
+    }
 }

@@ -54,19 +54,19 @@ namespace SetupMigration
                 ElleviaRegistry reg = DBIHelperFunctions.CreateRegistry();
                 reg.LoadCustomFile(gscSetupPath, out nodeId, out linkId, false);
                 // Only files whose root node and link pair is listed in KnownRoots are accepted;
-                // other files return InvalidTarget and leave any earlier setup data in place.
+                // other files return InvalidSetup and leave any earlier setup data in place.
                 if(!GscSetupData.KnownRoots.ContainsKey(Tuple.Create(nodeId, linkId)))
                 {
-                    return GscSetupImportResult.InvalidTarget;
+                    return GscSetupImportResult.InvalidSetup;
                 }
                 _GscSetupData = new GscSetupData(reg, nodeId, linkId);
             }
             catch (Exception ex)
             {
                 Trace.Write(ex.Message);
-                return GscSetupImportResult.Failed;
+                return GscSetupImportResult.FileOpenFailed;
             }
-            return GscSetupImportResult.Succeed;
+            return GscSetupImportResult.Complete;
         }
 
 

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using System.Xml.XPath;
-using ALVEZO.Ellevia.Properties;
 using ALVEZO.Ellevia.Wrapper.DBI;
 
 namespace SetupMigration
@@ -204,16 +203,16 @@ namespace SetupMigration
             {
                 try
                 {
-                    var groupLink = g.FirstOrDefault(x => (x.ValueName).IsLike("Temp.Assigned.*.ntLinkGli*", false));
-                    var targetMarker = g.FirstOrDefault(x => !x.ValueName.IsLike("Temp.Assigned.*.ntLinkGli*", false));
+                    var groupLink = g.FirstOrDefault(x => (x.ValueName).IsLike("Temp.Assigned.*.ElleviaLinkGli*", false));
+                    var targetMarker = g.FirstOrDefault(x => !x.ValueName.IsLike("Temp.Assigned.*.ElleviaLinkGli*", false));
                     //link must contian the destination node!
                     if (targetMarker == null || groupLink == null)
                         throw new Exception("Invalid link markers!");
 
                     var linkPathName = groupLink.ValueName.Replace("Temp.Assigned.", string.Empty);
-                    var linkTypeStr = linkPathName.Remove(0, linkPathName.LastIndexOf(".ntLinkGli")).Remove(0, 1).Replace("ntLink", string.Empty);
+                    var linkTypeStr = linkPathName.Remove(0, linkPathName.LastIndexOf(".ElleviaLinkGli")).Remove(0, 1).Replace("ElleviaLink", string.Empty);
                     ElleviaLinkIntegrity linkType = (ElleviaLinkIntegrity)Enum.Parse(typeof(ElleviaLinkIntegrity), linkTypeStr, true);
-                    linkPathName = linkPathName.Remove(linkPathName.LastIndexOf(".ntLinkGli"));
+                    linkPathName = linkPathName.Remove(linkPathName.LastIndexOf(".ElleviaLinkGli"));
 
                     //create ellevia link with correct type
                     groupLink.Node.CreateLink(linkPathName, targetMarker.Node, linkType);
@@ -231,16 +230,16 @@ namespace SetupMigration
             }
             foreach (var m in unhandledMarkers)
             {
-                if (m.ValueName.IsLike("Temp.Assigned.*.ntLink*", false))
+                if (m.ValueName.IsLike("Temp.Assigned.*.ElleviaLink*", false))
                 {
                     string linkPathName = string.Empty;
                     ElleviaLinkIntegrity linkType = (ElleviaLinkIntegrity)Int32.MaxValue;
                     try
                     {
                         linkPathName = m.ValueName.Replace("Temp.Assigned.", string.Empty);
-                        var linkTypeStr = linkPathName.Remove(0, linkPathName.LastIndexOf(".ntLinkGli") + ".ntLink".Length);
+                        var linkTypeStr = linkPathName.Remove(0, linkPathName.LastIndexOf(".ElleviaLinkGli") + ".ElleviaLink".Length);
                         linkType = (ElleviaLinkIntegrity)Enum.Parse(typeof(ElleviaLinkIntegrity), linkTypeStr, true);
-                        linkPathName = linkPathName.Remove(linkPathName.LastIndexOf(".ntLinkGli"));
+                        linkPathName = linkPathName.Remove(linkPathName.LastIndexOf(".ElleviaLinkGli"));
                     }
                     catch (Exception)
                     {

@@ -98,17 +98,17 @@ namespace SetupMigration {
                 PrepareRegistryLinkNodes(reg, cur_node);
             }
 
-            // ValueCount is read on every pass while values are deleted inside the loop, so the
-            // value right after a deleted one moves into index i and is not visited on that pass.
+            // ValueCount is read on every pass; a deleted value lets the next one move into index i,
+            // so i steps back to visit it.
             for (var i = 0; i < node.ValueCount; ++i) {
                 var value = new ElleviaRegVariant();
                 var valueName = node.GetValueInfoByIndex(i, ref value);
 
                 switch (value.ValueType) {
-                    case ElleviaNodeType.Link:
-                    case ElleviaNodeType.ConstInfo:
-                    case ElleviaNodeType.JumpDest:
-                    case ElleviaNodeType.DestRef:
+                    case ElleviaNodeType.ElleviaLinkGliStrictIntegrity:
+                    case ElleviaNodeType.ElleviaLinkGliSetLinkNull:
+                    case ElleviaNodeType.ElleviaLinkGliDeleteNode:
+                    case ElleviaNodeType.ElleviaLinkGliDeleteLink:
                         break;
 
                     default:
@@ -136,6 +136,7 @@ namespace SetupMigration {
                     destNode.WriteString("Temp.Assigned.LinkTarget", assignedId);
 
                     node.DeleteValue(valueName);
+                    --i;
                 }
             }
         }
