@@ -24,8 +24,8 @@ namespace SetupMigration.Extensions
             public override ExtConversionResult Convert(Guid NodeID, Dictionary<string, MigrationVariant> Mapping)
             {
                 // Hands the incoming mapping back wrapped in a new MigrationMapping, so settings
-                // pass through unchanged; bpsNone means no user walkthrough is shown.
-                return new ExtConversionResult(new MigrationMapping(Mapping), ExtConversionWalkthrough.bpsNone, "");
+                // pass through unchanged; Conversion marks a plain conversion.
+                return new ExtConversionResult(new MigrationMapping(Mapping), ExtConversionWalkthrough.Conversion, "");
             }
 
             #endregion

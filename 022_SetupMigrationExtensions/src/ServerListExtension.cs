@@ -29,7 +29,7 @@ namespace SetupMigration.Extensions {
                     throw;
                 }
                 // Entries pass through unchanged, so the result holds exactly the incoming keys.
-                return new ExtConversionResult(result, ExtConversionWalkthrough.Done, "");
+                return new ExtConversionResult(result, ExtConversionWalkthrough.Conversion, "");
             }
         }
     }

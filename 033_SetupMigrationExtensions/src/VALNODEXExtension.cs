@@ -19,9 +19,9 @@ namespace SetupMigration.Extensions
         {
             public override ExtConversionResult Convert(Guid NodeID, Dictionary<string, MigrationVariant> Mapping)
             {
-                // Passes the incoming mapping through unchanged, requests no walkthrough, and
+                // Passes the incoming mapping through unchanged, marks a plain conversion, and
                 // sends an empty message.
-                return new ExtConversionResult(new MigrationMapping(Mapping), ExtConversionWalkthrough.No, "");
+                return new ExtConversionResult(new MigrationMapping(Mapping), ExtConversionWalkthrough.Conversion, "");
             }
         }
     }

@@ -28,15 +28,15 @@ namespace SetupMigration.Extensions
                         // is treated as a password, not a port.
                         if ( m.Key.Contains( "Password" , StringComparison.CurrentCultureIgnoreCase ) )
                         {
-                            // The stored bytes are kept as an encrypted stream, but the error note
+                            // The stored bytes are kept unchanged, but the failed note
                             // flags the entry for re-entry.
-                            res.Add( m.Key , MigrationVariant.Create( m.Value.Value.BytesValue , ElleviaNodeType.ntEncryptedStream ) , new MigrationNote { NoteType = MigrationNote.Type.Error , Message = "Password cannot be converted. Reenter password in G-Set." } );
+                            res.Add( m.Key , MigrationVariant.Create( m.Value.Value.BytesValue , ElleviaNodeType.ElleviaBytes ) , new MigrationNote { NoteType = MigrationNote.Type.Failed , Message = "Password cannot be converted. Reenter password in G-Set." } );
                         }
                         else if ( m.Key.Contains( "Port" , StringComparison.CurrentCultureIgnoreCase ) )
                         {
-                            // Every port key gets 13020 as an unsigned 32-bit value, whatever its
+                            // Every port key gets 13020 as a 32-bit integer, whatever its
                             // old value was.
-                            res.Add( m.Key , MigrationVariant.Create( 13020 , ElleviaNodeType.ntUINT32 ) , new MigrationNote { NoteType = MigrationNote.Type.Information , Message = "Port changed to GCore port 13020. Please check if port is open in firewall." } );
+                            res.Add( m.Key , MigrationVariant.Create( 13020 , ElleviaNodeType.ElleviaInt32 ) , new MigrationNote { NoteType = MigrationNote.Type.Info , Message = "Port changed to GCore port 13020. Please check if port is open in firewall." } );
                         }
                         else
                         {
@@ -52,7 +52,7 @@ namespace SetupMigration.Extensions
                         System.Diagnostics.Debugger.Break( );
                     throw;
                 }
-                return new ExtConversionResult( res , ExtConversionWalkthrough.None , "" );
+                return new ExtConversionResult( res , ExtConversionWalkthrough.Conversion , "" );
             }
         }
     }

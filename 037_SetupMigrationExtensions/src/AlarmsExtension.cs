@@ -43,8 +43,8 @@ namespace SetupMigration.Extensions
           // only helps while attached and never swallows the failure.
           throw;
         }
-        // Continue lets the tool move on to the next section.
-        return new ExtConversionResult(tmp, ExtConversionWalkthrough.Continue, "");
+        // Conversion marks the section as plainly converted.
+        return new ExtConversionResult(tmp, ExtConversionWalkthrough.Conversion, "");
       }
     }
   }

@@ -105,13 +105,13 @@ namespace SetupMigration.Extensions
 						{
 							// Clears bits 0x08 and 0x10 and keeps the rest, so a ring value of
 							// 0x1F (levels 1-5) becomes 0x07, and 0x18 becomes 0. The node is
-							// re-created as a Mask, and the note is added even when neither bit
+							// re-created as an ElleviaInt32, and the note is added even when neither bit
 							// was set.
 							resultMapping.Add(mappingNode.Key,
-								MigrationVariant.Create((mappingNode.Value.Value.Int32Value & ~(int)ArchiveLevel.Level4 & ~(int)ArchiveLevel.Level5), ElleviaNodeType.Mask),
+								MigrationVariant.Create((mappingNode.Value.Value.Int32Value & ~(int)ArchiveLevel.Level4 & ~(int)ArchiveLevel.Level5), ElleviaNodeType.ElleviaInt32),
 								new MigrationNote()
 								{
-									NoteType = MigrationNote.Type.Information,
+									NoteType = MigrationNote.Type.Useless,
 									Message = "Archive level 4 and 5 not supported in GCore."
 								});
 						}

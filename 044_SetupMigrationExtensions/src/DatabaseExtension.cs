@@ -19,7 +19,7 @@ namespace SetupMigration.Extensions {
 							RevisedMap.Add(
 								kv,
 								new MigrationNote {
-									NoteType	= MigrationNote.Type.Warning,
+									NoteType	= MigrationNote.Type.Useless,
 									Message		= "Achive level removed in G-Core."
 								}
 							);

@@ -47,14 +47,14 @@ namespace SetupMigration.Extensions
                         {
                             // Only bit 0 is cleared and every other flag bit is kept, e.g. 7
                             // becomes 6 and 6 stays 6.
-                            newMapping.Add(item.Key, MigrationVariant.Create(item.Value.Value.Int32Value & ~1, ElleviaNodeType.OutputChannel), new MigrationNote() { NoteType = MigrationNote.Type.Warning, Message = "Region of non interest is no longer available" });
+                            newMapping.Add(item.Key, MigrationVariant.Create(item.Value.Value.Int32Value & ~1, ElleviaNodeType.ElleviaInt32), new MigrationNote() { NoteType = MigrationNote.Type.Useless, Message = "Region of non interest is no longer available" });
                         }
                         // G-Core kann nur noch H264 CC Transkoding mit Mpeg4CC wird hier unterbunden
                         else if (item.Key.Contains("TranscodeTo", StringComparison.CurrentCultureIgnoreCase) && item.Value.Value.Int32Value == outMpeg4CCTV)
                         {
                             // Only the value outMpeg4CCTV is rewritten. Other TranscodeTo values
                             // fall through to the later checks and are usually copied unchanged.
-                            newMapping.Add(item.Key, MigrationVariant.Create(outH264, ElleviaNodeType.OutputChannel), new MigrationNote() { NoteType = MigrationNote.Type.Error, Message = "Mpeg4CCTV transcoding removed in G-Core" });
+                            newMapping.Add(item.Key, MigrationVariant.Create(outH264, ElleviaNodeType.ElleviaInt32), new MigrationNote() { NoteType = MigrationNote.Type.Useless, Message = "Mpeg4CCTV transcoding removed in G-Core" });
                         }
                         // ändere Core-Subte in ELLEVIA-Subtype, soweit kompatibel
                         else if (item.Key.Contains("Subtype", StringComparison.CurrentCultureIgnoreCase))
@@ -63,17 +63,17 @@ namespace SetupMigration.Extensions
                             // "GSCCOM" also matches.
                             if (item.Value.Value.WideStringValue.Equals("gsccom", StringComparison.CurrentCultureIgnoreCase))
                             {
-                                newMapping.Add(item.Key, MigrationVariant.Create("gngcom", ElleviaNodeType.Input), new MigrationNote() { NoteType = MigrationNote.Type.Error, Message = "Subtype changed to G-Core subtype" });
+                                newMapping.Add(item.Key, MigrationVariant.Create("gngcom", ElleviaNodeType.ElleviaWideString), new MigrationNote() { NoteType = MigrationNote.Type.Info, Message = "Subtype changed to G-Core subtype" });
                             }
                             else if (item.Value.Value.WideStringValue.Equals("gsccom-atm", StringComparison.CurrentCultureIgnoreCase))
                             {
-                                newMapping.Add(item.Key, MigrationVariant.Create("gngcom-atm", ElleviaNodeType.Input), new MigrationNote() { NoteType = MigrationNote.Type.Error, Message = "Subtype changed to G-Core subtype" });
+                                newMapping.Add(item.Key, MigrationVariant.Create("gngcom-atm", ElleviaNodeType.ElleviaWideString), new MigrationNote() { NoteType = MigrationNote.Type.Info, Message = "Subtype changed to G-Core subtype" });
                             }
 
                         }// entferne Settings-Tag für IAS 
                         else if (item.Key.Contains("IASSettings", StringComparison.CurrentCultureIgnoreCase))
                         {
-                            newMapping.Add(item.Key, item.Value, new MigrationNote() { NoteType = MigrationNote.Type.Warning, Message = "IAS settings removed because of incompatibility with G-Core settings!" });
+                            newMapping.Add(item.Key, item.Value, new MigrationNote() { NoteType = MigrationNote.Type.Useless, Message = "IAS settings removed because of incompatibility with G-Core settings!" });
                         }
                         else
                         {
