@@ -1,7 +1,3 @@
-using GridAction;
-using SoltaRen.BehaviouralRules.ext;
-using GSElleviaDBINET;
-using Migration;
 using SetupMigration;
 using SetupMigration.Interfaces;
 using System;
@@ -49,7 +45,7 @@ namespace SetupMigration.Extensions
                             {
                                 newmapping.Add(p.Key,
                                                 MigrationVariant.Create(
-                                                        notes.NoteType == MigrationNote.Type.Manual ? str : candidate,
+                                                        notes.NoteType == MigrationNote.Type.Failed ? str : candidate,
                                                         p.Value.ValueType),
                                         notes);
                             }

@@ -1,5 +1,3 @@
-using GSetupMigration.Addon_BlockingFilters;
-using GSetupMigration.Processing.Extensions;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
@@ -56,7 +54,7 @@ namespace SetupMigration.Extensions
                             {
                                 // switch between error note or warning note
                                 resultMapping.Add(item.Key,
-                              MigrationVariant.Create(note.NoteType == MigrationNote.Type.Error ? value : identifier, item.Value.ValueType),
+                              MigrationVariant.Create(note.NoteType == MigrationNote.Type.Failed ? value : identifier, item.Value.ValueType),
                               note);
                             }
                             else
@@ -80,7 +78,7 @@ namespace SetupMigration.Extensions
                             {
                                 // switch between error note or warning note
                                 resultMapping.Add(item.Key,
-                              MigrationVariant.Create(note.NoteType == MigrationNote.Type.Error ? value : identifier, item.Value.ValueType),
+                              MigrationVariant.Create(note.NoteType == MigrationNote.Type.Failed ? value : identifier, item.Value.ValueType),
                               note);
                             }
                             else
@@ -102,7 +100,7 @@ namespace SetupMigration.Extensions
                             {
                                 // switch between error note or warning note
                                 resultMapping.Add(item.Key,
-                              MigrationVariant.Create(note.NoteType == MigrationNote.Type.Error ? value : identifier, item.Value.ValueType),
+                              MigrationVariant.Create(note.NoteType == MigrationNote.Type.Failed ? value : identifier, item.Value.ValueType),
                               note);
                             }
                             else

@@ -84,7 +84,7 @@ namespace SetupMigration.Extensions
                                         // it is not lost; on any other note the translation is
                                         // used. In both cases the note travels with the entry.
                                         convertedMapping.Add(entry.Key, MigrationVariant.Create(
-                                           note.NoteType == MigrationNote.Type.Error
+                                           note.NoteType == MigrationNote.Type.Failed
                                            ? value : matchActionString, entry.Value.ValueType), note);
                                     }
                                     else
@@ -105,7 +105,7 @@ namespace SetupMigration.Extensions
                                 // the loop goes on with the remaining entries.
                                 convertedMapping.Add(entry, new MigrationNote
                                 {
-                                    NoteType = MigrationNote.Type.Error,
+                                    NoteType = MigrationNote.Type.Failed,
                                     Message = "Unknown error"
                                 });
                             }
@@ -114,15 +114,19 @@ namespace SetupMigration.Extensions
                         {
                             // The flag values are compared as a plain number, so Level4 (8),
                             // Level5 (16) and any combination above 4, such as Level1|Level3 (5),
-                            // are replaced by Level3 (4) with a warning.
+                            // are replaced by Level3 (4) with a note; lower levels are copied.
                             if (entry.Value.Value.Int32Value > (int)ArchiveLevel.Level3)
                             {
                                 convertedMapping.Add(entry.Key, MigrationVariant.Create((int)ArchiveLevel.Level3,
-                                    ElleviaNodeType.ElleviaInt), new MigrationNote
+                                    ElleviaNodeType.ElleviaInt32), new MigrationNote
                                     {
-                                        NoteType = MigrationNote.Type.Warning,
+                                        NoteType = MigrationNote.Type.Info,
                                         Message = "Archive level 4 and 5 not supported in GCore. Changed to Archive level 3."
                                     });
+                            }
+                            else
+                            {
+                                convertedMapping.Add(entry);
                             }
                         }
                         else
