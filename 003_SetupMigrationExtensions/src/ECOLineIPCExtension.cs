@@ -88,7 +88,7 @@ namespace SetupMigration.Extensions
 								if (gscElleviaParamMap[key] == "connection.passEnc")
 								{
 									byte[] encodedPassword = DBIHelperFunctions.EncodePluginPassword(pair.Value.AsString());
-									migMapping.Add("./Params/" + gscElleviaParamMap[key], MigrationVariant.Create(encodedPassword, ElleviaNodeType.BINARY));
+									migMapping.Add("./Params/" + gscElleviaParamMap[key], MigrationVariant.Create(encodedPassword, ElleviaNodeType.ElleviaBytes));
 								}
 								else
 								{
@@ -98,13 +98,13 @@ namespace SetupMigration.Extensions
 							else
 							{
 								// Unknown parameters are kept under a "__gsc__" prefix with an
-								// error note rather than dropped.
+								// info note rather than dropped.
 								migMapping.Add(
 									"./Params/__gsc__" + key,
 									pair.Value,
 									new MigrationNote()
 									{
-										NoteType = MigrationNote.Type.Error // this should never happen!
+										NoteType = MigrationNote.Type.Info // this should never happen!
 									}
 									);
 							}
@@ -121,7 +121,7 @@ namespace SetupMigration.Extensions
 					}
 					throw;
 				}
-				return new ExtConversionResult(migMapping, ExtConversionWalkthrough.Service, "");
+				return new ExtConversionResult(migMapping, ExtConversionWalkthrough.Conversion, "");
 			}
 		}
 	}

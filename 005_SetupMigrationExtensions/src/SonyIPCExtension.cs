@@ -95,7 +95,7 @@ namespace SetupMigration.Extensions
                                     // Target keys are rebuilt under "./Params/" with the mapped
                                     // name, e.g. "04. Password" becomes
                                     // "./Params/connection.passEnc".
-                                    migMapping.Add("./Params/" + gscElleviaParamMap[strChildName], MigrationVariant.Create(passArr, ElleviaNodeType.TypeBinary));
+                                    migMapping.Add("./Params/" + gscElleviaParamMap[strChildName], MigrationVariant.Create(passArr, ElleviaNodeType.ElleviaBytes));
                                 }
                                 else
                                 {
@@ -108,7 +108,7 @@ namespace SetupMigration.Extensions
                             {
                                 // these params couldn't be mapped, we map them with a __gsc__ prefix 
                                 // to not overwrite others or to be overwritten by others
-                                migMapping.Add("./Params/__gsc__" + strChildName, kvp.Value, new MigrationNote { NoteType = MigrationNote.Type.Warning });
+                                migMapping.Add("./Params/__gsc__" + strChildName, kvp.Value, new MigrationNote { NoteType = MigrationNote.Type.Info });
                             }
                         }
                     }

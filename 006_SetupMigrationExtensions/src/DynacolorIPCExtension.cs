@@ -92,7 +92,7 @@ namespace SetupMigration.Extensions
                                 {
                                     // has to be set in a special way
                                     byte[] encoded = DBIHelperFunctions.EncodePluginPassword(pair.Value.AsString());
-                                    NewMapping.Add(@"./Params/" + gscElleviaParamMap[paramName], MigrationVariant.Create(encoded, ElleviaNodeType.ElleviaTypeBinary));
+                                    NewMapping.Add(@"./Params/" + gscElleviaParamMap[paramName], MigrationVariant.Create(encoded, ElleviaNodeType.ElleviaBytes));
                                 }
                                 else
                                 {
@@ -102,9 +102,9 @@ namespace SetupMigration.Extensions
                             else
                             {
                                 // Parameters with no mapping are kept under a "__gsc__" prefix and
-                                // tagged as a clone note, so they stay visible without being read
+                                // tagged as an info note, so they stay visible without being read
                                 // as live settings.
-                                NewMapping.Add(@"./Params/__gsc__" + paramName, pair.Value, new MigrationNote() { NoteType = MigrationNote.Type.Clone });
+                                NewMapping.Add(@"./Params/__gsc__" + paramName, pair.Value, new MigrationNote() { NoteType = MigrationNote.Type.Info });
 
                             }
                         }
@@ -118,8 +118,8 @@ namespace SetupMigration.Extensions
                         System.Diagnostics.Debugger.Break();
                     throw;
                 }
-                // The result always asks to warn and continue, even when the message is empty.
-                return new ExtConversionResult(NewMapping, ExtConversionWalkthrough.WarnAndContinue, message);
+                // The result always turns the device into a dummy, even when the message is empty.
+                return new ExtConversionResult(NewMapping, ExtConversionWalkthrough.Dummy, message);
             }
         }
     }

@@ -89,7 +89,7 @@ namespace SetupMigration.Extensions
                                 if (gscElleviaParamMap[key] == "connection.passEnc")
                                 {
                                     byte[] encryptedPsw = ALVEZO.Ellevia.Wrapper.DBI.DBIHelperFunctions.EncodePluginPassword(item.Value.AsString());
-                                    retVal.Add("./Params/" + gscElleviaParamMap[key], MigrationVariant.Create(encryptedPsw, ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType.Binary));
+                                    retVal.Add("./Params/" + gscElleviaParamMap[key], MigrationVariant.Create(encryptedPsw, ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType.ElleviaBytes));
                                 }
                                 else 
                                 { retVal.Add("./Params/" + gscElleviaParamMap[key], item.Value); }
@@ -110,9 +110,9 @@ namespace SetupMigration.Extensions
                     throw;
                 }
 
-                // The result always requests a warning message box, even when sWarning is still
+                // The result always turns the device into a dummy, even when sWarning is still
                 // empty because no module name was present.
-                return new ExtConversionResult(retVal, ExtConversionWalkthrough.MsgBoxWarning, sWarning);
+                return new ExtConversionResult(retVal, ExtConversionWalkthrough.Dummy, sWarning);
             }
         }
     }

@@ -96,7 +96,7 @@ namespace SetupMigration.Extensions
                                 if (gscElleviaParamMap[gscParam] == "connection.passEnc")
                                 {
                                     byte[] gscEncodedPassword = DBIHelperFunctions.EncodePluginPassword(gscEntry.Value.AsString());
-                                    gscResult.Add("./Params/" + gscElleviaParamMap[gscParam], MigrationVariant.Create(gscEncodedPassword, ElleviaNodeType.Binary));
+                                    gscResult.Add("./Params/" + gscElleviaParamMap[gscParam], MigrationVariant.Create(gscEncodedPassword, ElleviaNodeType.ElleviaBytes));
                                 }
                                 else
                                 {
@@ -118,7 +118,7 @@ namespace SetupMigration.Extensions
                     throw;
                 }
                 // The message stays empty when no module name entry was seen.
-                return new ExtConversionResult(gscResult, ExtConversionWalkthrough.Maximize, gscWalkthotoughMSG);
+                return new ExtConversionResult(gscResult, ExtConversionWalkthrough.Dummy, gscWalkthotoughMSG);
             }
         }
     }

@@ -101,7 +101,7 @@ namespace SetupMigration.Extensions
                                 if (gscElleviaParamMap[paramOriginalName] == "connection.passEnc")
                                 {
                                     Byte[] encPass = DBIHelperFunctions.EncodePluginPassword(kv.Value.AsString());
-                                    targetMapping.Add("./Params/" + gscElleviaParamMap[paramOriginalName], MigrationVariant.Create(encPass, ElleviaNodeType.DTBinary));
+                                    targetMapping.Add("./Params/" + gscElleviaParamMap[paramOriginalName], MigrationVariant.Create(encPass, ElleviaNodeType.ElleviaBytes));
                                 }
                                 else
                                 {
@@ -111,8 +111,8 @@ namespace SetupMigration.Extensions
                             else
                             {
                                 // Unknown parameters are kept, not dropped: they get the "__gsc__"
-                                // prefix and a Standard note so they show up for manual review.
-                                targetMapping.Add("./Params/__gsc__" + paramOriginalName, kv.Value, new MigrationNote { NoteType = MigrationNote.Type.Standard});
+                                // prefix and an Info note so they show up for manual review.
+                                targetMapping.Add("./Params/__gsc__" + paramOriginalName, kv.Value, new MigrationNote { NoteType = MigrationNote.Type.Info});
                             }
                         }
                     }
@@ -128,7 +128,7 @@ namespace SetupMigration.Extensions
                     throw;
                 }
 
-                return new ExtConversionResult(targetMapping, ExtConversionWalkthrough.Nop, "");
+                return new ExtConversionResult(targetMapping, ExtConversionWalkthrough.Conversion, "");
             }
         }
     }

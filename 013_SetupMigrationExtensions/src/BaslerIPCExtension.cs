@@ -88,7 +88,7 @@ namespace SetupMigration.Extensions
                                     // Password is stored encoded as binary under the new key, not
                                     // as a string.
                                     Byte[] lRes = DBIHelperFunctions.EncodePluginPassword(lKVP.Value.AsString());
-                                    lElleviaMigrMap.Add("./Params/" + gscElleviaParamMap[lRight], MigrationVariant.Create(lRes, ElleviaNodeType.typ_binary));
+                                    lElleviaMigrMap.Add("./Params/" + gscElleviaParamMap[lRight], MigrationVariant.Create(lRes, ElleviaNodeType.ElleviaBytes));
                                 }
                                 else
                                 {
@@ -98,8 +98,8 @@ namespace SetupMigration.Extensions
                             else
                             {
                                 // Unknown parameters keep their value under a prefixed name and
-                                // carry a not-yet-supported note.
-                                lElleviaMigrMap.Add("./Params/__gsc__" + lRight, lKVP.Value, new MigrationNote { NoteType = MigrationNote.Type.NotYetSupported });
+                                // carry an Obsolete note.
+                                lElleviaMigrMap.Add("./Params/__gsc__" + lRight, lKVP.Value, new MigrationNote { NoteType = MigrationNote.Type.Obsolete });
                             }
                         }
                     }
@@ -114,7 +114,7 @@ namespace SetupMigration.Extensions
                     throw;
                 }
 
-                return new ExtConversionResult(lElleviaMigrMap, ExtConversionWalkthrough.Automatic, String.Empty);
+                return new ExtConversionResult(lElleviaMigrMap, ExtConversionWalkthrough.Conversion, String.Empty);
             }
         }
     }

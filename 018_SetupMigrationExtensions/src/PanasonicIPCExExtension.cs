@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Diagnostics;
 using ALVEZO.Ellevia.Wrapper.DBI;
-using GSetupMigration;
 using SetupMigration.Interfaces;
 
 
@@ -95,7 +94,7 @@ namespace SetupMigration.Extensions
                                     // Stored as an encoded blob, not as a string, under the new
                                     // key.
                                     byte[] passEnc = DBIHelperFunctions.EncodePluginPassword(gscNodeVar.Value.AsString());
-                                    nm.Add("./Params/" + gscElleviaParamMap[sGscName], MigrationVariant.Create((object)passEnc, ElleviaNodeType.Blob));
+                                    nm.Add("./Params/" + gscElleviaParamMap[sGscName], MigrationVariant.Create((object)passEnc, ElleviaNodeType.ElleviaBytes));
                                 }
                                 else
                                 {
@@ -106,11 +105,11 @@ namespace SetupMigration.Extensions
                             else
                             {
                                 // Unknown parameters keep their value under a "__gsc__" prefix,
-                                // marked DirectReplace.
+                                // marked Info.
                                 nm.Add("./Params/__gsc__" + sGscName, gscNodeVar.Value,
                      new MigrationNote()
                      {
-                         NoteType = MigrationNote.Type.DirectReplace
+                         NoteType = MigrationNote.Type.Info
                      });
                             }
 
@@ -126,7 +125,7 @@ namespace SetupMigration.Extensions
                         Debugger.Break();
                     throw;
                 }
-                return new ExtConversionResult(nm, ExtConversionWalkthrough.NormalLog, "");             
+                return new ExtConversionResult(nm, ExtConversionWalkthrough.Conversion, "");             
             }
         }
     }

@@ -116,7 +116,7 @@ namespace SetupMigration.Extensions
 								if (gscElleviaParamMap[paramKey] == "connection.passEnc")
 								{
 									byte[] password = ALVEZO.Ellevia.Wrapper.DBI.DBIHelperFunctions.EncodePluginPassword(kvp.Value.AsString());
-									mig.Add("./Params/" + gscElleviaParamMap[paramKey], MigrationVariant.Create(password, ElleviaNodeType.V_BLOB));
+									mig.Add("./Params/" + gscElleviaParamMap[paramKey], MigrationVariant.Create(password, ElleviaNodeType.ElleviaBytes));
 								}
 								else
 								{
@@ -127,7 +127,7 @@ namespace SetupMigration.Extensions
 							{
 								// Unknown parameter into gsc parameter range
 								mig.Add("./Params/__gsc__" + paramKey, kvp.Value,
-									new MigrationNote() { NoteType = MigrationNote.Type.Restore });
+									new MigrationNote() { NoteType = MigrationNote.Type.Info });
 							}
 						}
 					}
@@ -143,7 +143,7 @@ namespace SetupMigration.Extensions
 				}
 
                 // An empty message is returned when no modulename key was seen.
-                return new ExtConversionResult(mig, ExtConversionWalkthrough.HasExtraConfiguration, wtmessage);
+                return new ExtConversionResult(mig, ExtConversionWalkthrough.Dummy, wtmessage);
 			}
 		}
 	}

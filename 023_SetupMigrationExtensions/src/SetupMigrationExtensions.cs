@@ -98,7 +98,7 @@ namespace SetupMigration.Extensions
                                 {
                                     var encpass = DBIHelperFunctions.EncodePluginPassword(value.Value.AsString());
                                     converted.Add(@"./Params/" + gscElleviaParamMap[paramName],
-                                                  MigrationVariant.Create(encpass, ElleviaNodeType.ntBinary));
+                                                  MigrationVariant.Create(encpass, ElleviaNodeType.ElleviaBytes));
                                 }
                                 else
                                 {
@@ -111,7 +111,7 @@ namespace SetupMigration.Extensions
                                 // being dropped, and each carries a note so the migration report
                                 // flags it for review.
                                 converted.Add(@"./Params/__gsc__" + paramName, value.Value,
-                                    new MigrationNote() { NoteType = MigrationNote.Type.LicenseMigration });
+                                    new MigrationNote() { NoteType = MigrationNote.Type.Info });
                             }
                         }
                     }
@@ -125,7 +125,7 @@ namespace SetupMigration.Extensions
                     throw;
                 }
 
-                return new ExtConversionResult(converted, ExtConversionWalkthrough.ApplyDefault, "");
+                return new ExtConversionResult(converted, ExtConversionWalkthrough.Conversion, "");
             }
         }
 
