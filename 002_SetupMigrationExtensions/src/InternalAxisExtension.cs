@@ -97,7 +97,7 @@ namespace SetupMigration.Extensions
                             // argument.
                             if (result.Count > 1)
                             {
-                                if (m.Value.ValueType == ElleviaNodeType.ngtWideString)
+                                if (m.Value.ValueType == ElleviaNodeType.ElleviaWideString)
                                 {
                                     int i = 1;
                                     foreach (var r in result)
@@ -118,13 +118,13 @@ namespace SetupMigration.Extensions
                         }
                         else if (m.Key.ICaseStartsWith("./password"))
                         {
-                            if (m.Value.ValueType == ElleviaNodeType.ngtBlob)
+                            if (m.Value.ValueType == ElleviaNodeType.ElleviaBytes)
                             {
                                 // Decrypts the stored blob using the node's Guid bytes, then
                                 // re-encodes it for the plug-in. A non-blob value falls back to an
                                 // empty blob below.
                                 byte[] pwdBytes = DBIHelperFunctions.EncodePluginPassword(GscEncryptionHelper.DecryptPassword(m.Value.Value.BytesValue, NodeID.ToByteArray()));
-                                AddToResult(ref result, "./Params/connection.passEnc", MigrationVariant.Create(pwdBytes, ElleviaNodeType.ngtBlob));
+                                AddToResult(ref result, "./Params/connection.passEnc", MigrationVariant.Create(pwdBytes, ElleviaNodeType.ElleviaBytes));
                             }
                             else
                             {
@@ -136,10 +136,10 @@ namespace SetupMigration.Extensions
                             // The type entry also sets the fixed category, subcategory and
                             // description of the generic HTTP plug-in. Each mapping therefore gets
                             // these fields only if the source has a "./type" key.
-                            AddToResult(ref result, m.Key, MigrationVariant.Create("plugin", ElleviaNodeType.ngtText));
-                            AddToResult(ref result, "category", MigrationVariant.Create(1, ElleviaNodeType.ngtInt));
-                            AddToResult(ref result, "description", MigrationVariant.Create("#Universal HTTP IPC", ElleviaNodeType.ngtText));
-                            AddToResult(ref result, "subcategory", MigrationVariant.Create(0, ElleviaNodeType.ngtInt));
+                            AddToResult(ref result, m.Key, MigrationVariant.Create("plugin", ElleviaNodeType.ElleviaString));
+                            AddToResult(ref result, "category", MigrationVariant.Create(1, ElleviaNodeType.ElleviaInt32));
+                            AddToResult(ref result, "description", MigrationVariant.Create("#Universal HTTP IPC", ElleviaNodeType.ElleviaString));
+                            AddToResult(ref result, "subcategory", MigrationVariant.Create(0, ElleviaNodeType.ElleviaInt32));
                         }
                         else if (m.Key.ICaseStartsWith("./modulename"))
                         {
@@ -147,12 +147,12 @@ namespace SetupMigration.Extensions
                             // warning per channel. A single camera keeps its name unchanged.
                             if (result.Count > 1)
                             {
-                                if (m.Value.ValueType == ElleviaNodeType.ngtWideString)
+                                if (m.Value.ValueType == ElleviaNodeType.ElleviaWideString)
                                 {
                                     int i = 1;
                                     foreach (var r in result)
                                     {
-                                        r.Add(m.Key, MigrationVariant.Create(m.Value.Value.WideStringValue + "-" + i.ToString(), ElleviaNodeType.ngtWideString));
+                                        r.Add(m.Key, MigrationVariant.Create(m.Value.Value.WideStringValue + "-" + i.ToString(), ElleviaNodeType.ElleviaWideString));
                                         warnings += "\nThe Axis-Encoder ";
                                         warnings += m.Value.Value.WideStringValue;
                                         warnings += " was converted to an HTTPUniversalPlugin named: " + m.Value.Value.WideStringValue + "-" + i.ToString() + "! Check Settings! No more DI/DO and MotionDetection Support. Streaming settings belongs to settings from encoder.";
@@ -216,7 +216,7 @@ namespace SetupMigration.Extensions
                                             // Every channel becomes channel 0000 of its own
                                             // mapping, so its id is reset to 0 instead of keeping
                                             // the channel's own id.
-                                            result[index].Add("./modulechannels/0000/" + m.Key.Substring(findIndex), MigrationVariant.Create(0, ElleviaNodeType.ngtInt));
+                                            result[index].Add("./modulechannels/0000/" + m.Key.Substring(findIndex), MigrationVariant.Create(0, ElleviaNodeType.ElleviaInt32));
                                         }
                                         else
                                         {
@@ -252,7 +252,7 @@ namespace SetupMigration.Extensions
                 
                 // Warnings collect across all entries. The encoder warnings begin with a newline,
                 // the camera warning does not.
-                return new ExtConversionResult(result, ExtConversionWalkthrough.None, warnings);
+                return new ExtConversionResult(result, ExtConversionWalkthrough.Conversion, warnings);
             }
         }
     }

@@ -81,7 +81,7 @@ namespace SetupMigration.Extensions
 						{
 							AddToResult(ref resultList, "./Params/connection.host", kvp.Value);
 							// The old format holds no port, so port 80 is always written.
-							AddToResult(ref resultList, "./Params/connection.port", MigrationVariant.Create(80, ElleviaNodeType.tInt32));
+							AddToResult(ref resultList, "./Params/connection.port", MigrationVariant.Create(80, ElleviaNodeType.ElleviaInt32));
 							continue;
 						}
 						else if (kvp.Key.ICaseStartsWith("./name"))
@@ -91,14 +91,14 @@ namespace SetupMigration.Extensions
 						}
 						else if (kvp.Key.ICaseStartsWith("./password"))
 						{
-							if (kvp.Value.ValueType == ElleviaNodeType.tBytes)
+							if (kvp.Value.ValueType == ElleviaNodeType.ElleviaBytes)
 							{
 								// The stored password is decrypted with the node id as key
 								// material, so the id must be that of the node the password was
 								// saved under.
-								byte[] bPass = GscEncryptionHelper.DecryptPassword(kvp.Value.Value.BytesValue, NodeID.ToByteArray());
+								string bPass = GscEncryptionHelper.DecryptPassword(kvp.Value.Value.BytesValue, NodeID.ToByteArray());
 								var encValue = DBIHelperFunctions.EncodePluginPassword(bPass);
-								AddToResult(ref resultList, "./Params/connection.passEnc", MigrationVariant.Create(encValue, ElleviaNodeType.tBytes));
+								AddToResult(ref resultList, "./Params/connection.passEnc", MigrationVariant.Create(encValue, ElleviaNodeType.ElleviaBytes));
 							}
 							else
 								AddToResult(ref resultList, "./Params/connection.passEnc", MigrationVariant.Bytes(null));
@@ -108,10 +108,10 @@ namespace SetupMigration.Extensions
 						{
 							// The type value is replaced by "plugin", and the category,
 							// description and subcategory are written alongside it.
-							AddToResult(ref resultList, kvp.Key, MigrationVariant.Create("plugin", ElleviaNodeType.tAnsiString));
-							AddToResult(ref resultList, "category", MigrationVariant.Create(1, ElleviaNodeType.tInt32));
-							AddToResult(ref resultList, "description", MigrationVariant.Create("#ArecontVision IPC", ElleviaNodeType.tAnsiString));
-							AddToResult(ref resultList, "subcategory", MigrationVariant.Create(0, ElleviaNodeType.tInt32));
+							AddToResult(ref resultList, kvp.Key, MigrationVariant.Create("plugin", ElleviaNodeType.ElleviaString));
+							AddToResult(ref resultList, "category", MigrationVariant.Create(1, ElleviaNodeType.ElleviaInt32));
+							AddToResult(ref resultList, "description", MigrationVariant.Create("#ArecontVision IPC", ElleviaNodeType.ElleviaString));
+							AddToResult(ref resultList, "subcategory", MigrationVariant.Create(0, ElleviaNodeType.ElleviaInt32));
 							continue;
 						}
 						else if (kvp.Key.ICaseStartsWith("./modulename"))
@@ -122,14 +122,14 @@ namespace SetupMigration.Extensions
 								// With several modules each copy gets the name plus "-1", "-2" and
 								// so on, and a channel number from 1 upward; a non-string name is
 								// dropped entirely.
-								if (kvp.Value.ValueType == ElleviaNodeType.tString)
+								if (kvp.Value.ValueType == ElleviaNodeType.ElleviaWideString)
 								{
 									int modulenumber = 1;
 									foreach (var result in resultList)
 									{
-										result.Add(kvp.Key, MigrationVariant.Create(kvp.Value.AsString() + "-" + modulenumber.ToString(), ElleviaNodeType.tString));
+										result.Add(kvp.Key, MigrationVariant.Create(kvp.Value.AsString() + "-" + modulenumber.ToString(), ElleviaNodeType.ElleviaWideString));
 										//Add the channelnumber parameter to assign the matching channel to each camera
-										result.Add("./Params/stream.storage.channelnumber", MigrationVariant.Create(modulenumber, ElleviaNodeType.tInt32));
+										result.Add("./Params/stream.storage.channelnumber", MigrationVariant.Create(modulenumber, ElleviaNodeType.ElleviaInt32));
 										warningText += "\nThe ArecontVision-Camera ";
 										warningText += kvp.Value.AsString();
 										warningText += " was converted to an Arecont-Vision-Plugin named: ";
@@ -187,10 +187,10 @@ namespace SetupMigration.Extensions
 												//If parameter is internal negated add inverted parameter
 												if (gscElleviaParamMap[paramName] == "image.01_Lighting50Hz")
 												{
-													if (kvp.Value.ValueType == ElleviaNodeType.tBool)
+													if (kvp.Value.ValueType == ElleviaNodeType.ElleviaBool)
 													{
 														bool newVal = kvp.Value.Value.BoolValue;
-														resultList[modulenumber].Add("./Params/" + gscElleviaParamMap[paramName], MigrationVariant.Create(!newVal, ElleviaNodeType.tBool));
+														resultList[modulenumber].Add("./Params/" + gscElleviaParamMap[paramName], MigrationVariant.Create(!newVal, ElleviaNodeType.ElleviaBool));
 													}
 												}
 												else
@@ -217,7 +217,7 @@ namespace SetupMigration.Extensions
 											// with a single channel; its id restarts at 0.
 											resultList[modulenumber].Add(@"./modulechannels/" +
 												"0000" + "/" +
-												kvp.Key.Substring(index), MigrationVariant.Create(0, ElleviaNodeType.tInt32));
+												kvp.Key.Substring(index), MigrationVariant.Create(0, ElleviaNodeType.ElleviaInt32));
 										}
 										else
 										{
@@ -250,7 +250,7 @@ namespace SetupMigration.Extensions
 						Debugger.Break();
 					throw;
 				}
-				return new Interfaces.ExtConversionResult(resultList, Interfaces.ExtConversionWalkthrough.NoWalkthrough, warningText);
+				return new Interfaces.ExtConversionResult(resultList, Interfaces.ExtConversionWalkthrough.Conversion, warningText);
 			}
 		}
 

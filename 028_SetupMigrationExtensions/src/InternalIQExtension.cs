@@ -57,23 +57,23 @@ namespace SetupMigration.Extensions
                         else if (iter.Key.ICaseStartsWith("./name")) { AddToResult(ref convertResult, "./Params/connection.user", iter.Value); }
                         else if (iter.Key.ICaseStartsWith("./password"))
                         {
-                            if (iter.Value.ValueType == ElleviaNodeType.TypeBinary)
+                            if (iter.Value.ValueType == ElleviaNodeType.ElleviaBytes)
                             {
                                 // The node id serves as the decryption key, so the stored bytes
                                 // decrypt only for the node they were read from.
                                 var DecPass = GscEncryptionHelper.DecryptPassword(iter.Value.Value.BytesValue, NodeID.ToByteArray());
                                 var EncPass = DBIHelperFunctions.EncodePluginPassword(DecPass);
-                                AddToResult(ref convertResult, "./Params/connection.passEnc", MigrationVariant.Create(EncPass, ElleviaNodeType.TypeBinary));
+                                AddToResult(ref convertResult, "./Params/connection.passEnc", MigrationVariant.Create(EncPass, ElleviaNodeType.ElleviaBytes));
                             }
                             else { AddToResult(ref convertResult, "./Params/connection.passEnc", MigrationVariant.Bytes(null)); }
                         }
                         else if (iter.Key.ICaseStartsWith("./type"))
                         {
                             // IQ camera => Universal HTTP plugin
-                            AddToResult(ref convertResult, iter.Key, MigrationVariant.Create("plugin", ElleviaNodeType.TypeString));
-                            AddToResult(ref convertResult, "category", MigrationVariant.Create(1, ElleviaNodeType.TypeInt32));
-                            AddToResult(ref convertResult, "description", MigrationVariant.Create("#Universal HTTP IPC", ElleviaNodeType.TypeString));
-                            AddToResult(ref convertResult, "subcategory", MigrationVariant.Create(0, ElleviaNodeType.TypeInt32));
+                            AddToResult(ref convertResult, iter.Key, MigrationVariant.Create("plugin", ElleviaNodeType.ElleviaString));
+                            AddToResult(ref convertResult, "category", MigrationVariant.Create(1, ElleviaNodeType.ElleviaInt32));
+                            AddToResult(ref convertResult, "description", MigrationVariant.Create("#Universal HTTP IPC", ElleviaNodeType.ElleviaString));
+                            AddToResult(ref convertResult, "subcategory", MigrationVariant.Create(0, ElleviaNodeType.ElleviaInt32));
                         }
                         else if (iter.Key.ICaseStartsWith("./modulename"))
                         {
@@ -83,15 +83,15 @@ namespace SetupMigration.Extensions
                             {
                                 // A multi-channel name that is not a wide string is dropped
                                 // entirely and produces no message.
-                                if (iter.Value.ValueType == ElleviaNodeType.TypeWideString)
+                                if (iter.Value.ValueType == ElleviaNodeType.ElleviaWideString)
                                 {
                                     // Numbering starts at 1 and follows list order, e.g. name
                                     // "Cam" with two channels gives "Cam-1" and "Cam-2".
                                     var channelNumber = 1;
                                     foreach (var mapping in convertResult)
                                     {
-                                        mapping.Add(iter.Key, MigrationVariant.Create(iter.Value.AsString() + "-" + channelNumber.ToString(), ElleviaNodeType.TypeWideString));
-                                        mapping.Add("./Params/stream.storage.channelnumber", MigrationVariant.Create(channelNumber, ElleviaNodeType.TypeInt32));
+                                        mapping.Add(iter.Key, MigrationVariant.Create(iter.Value.AsString() + "-" + channelNumber.ToString(), ElleviaNodeType.ElleviaWideString));
+                                        mapping.Add("./Params/stream.storage.channelnumber", MigrationVariant.Create(channelNumber, ElleviaNodeType.ElleviaInt32));
                                         Messages += Environment.NewLine;
                                         Messages += string.Format("The IQEye-Camera {0} was converted to an UniversalHTTP-Plugin named: {0}-{1}! Check Settings!",
                                             iter.Value.AsString(), channelNumber.ToString());
@@ -142,7 +142,7 @@ namespace SetupMigration.Extensions
                                         preIndex += prefix.Length;
                                         // Every camera gets its own single channel, so the index
                                         // is rewritten to "0000" and an "id" value is reset to 0.
-                                        convertResult[index].Add("./modulechannels/0000/" + iter.Key.Substring(preIndex), value == "id" ? MigrationVariant.Create(0, ElleviaNodeType.TypeInt32) : iter.Value);
+                                        convertResult[index].Add("./modulechannels/0000/" + iter.Key.Substring(preIndex), value == "id" ? MigrationVariant.Create(0, ElleviaNodeType.ElleviaInt32) : iter.Value);
                                     }
                                 }
                             }
@@ -161,7 +161,7 @@ namespace SetupMigration.Extensions
                 catch (Exception) { if (Debugger.IsAttached) { Debugger.Break(); } throw; }
 
                 // Messages start with a newline only in the multi-channel case.
-                return new ExtConversionResult(convertResult, ExtConversionWalkthrough.NoPlaceholders, Messages);
+                return new ExtConversionResult(convertResult, ExtConversionWalkthrough.Conversion, Messages);
             }
             #region Helper methods
             /// <summary>

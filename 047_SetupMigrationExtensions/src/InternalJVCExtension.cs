@@ -113,13 +113,13 @@ namespace SetupMigration.Extensions
                         }
                         else if (kvp.Key.ICaseStartsWith("./password"))
                         {
-                            if (kvp.Value.ValueType == ElleviaNodeType.GLT_NODE_TYPE_BINARY)
+                            if (kvp.Value.ValueType == ElleviaNodeType.ElleviaBytes)
                             {
                                 // The stored password is decrypted with the node's Guid bytes as
                                 // key and re-encoded for the plug-in; non-binary values become an
                                 // empty byte entry instead.
                                 byte[] password = DBIHelperFunctions.EncodePluginPassword(GscEncryptionHelper.DecryptPassword(kvp.Value.Value.BytesValue, NodeID.ToByteArray()));
-                                AddToResult(ref resultList, "./Params/connection.passEnc", MigrationVariant.Create(password, ElleviaNodeType.GLT_NODE_TYPE_BINARY));
+                                AddToResult(ref resultList, "./Params/connection.passEnc", MigrationVariant.Create(password, ElleviaNodeType.ElleviaBytes));
                             }
                             else
                             {
@@ -130,10 +130,10 @@ namespace SetupMigration.Extensions
                         {
                             // Every entry is turned into the generic HTTP plug-in type with fixed
                             // category 1 and subcategory 0.
-                            AddToResult(ref resultList, kvp.Key, MigrationVariant.Create("plugin", ElleviaNodeType.GLT_NODE_TYPE_STRING8));
-                            AddToResult(ref resultList, "category", MigrationVariant.Create(1, ElleviaNodeType.GLT_NODE_TYPE_INT));
-                            AddToResult(ref resultList, "description", MigrationVariant.Create("#Universal HTTP IPC", ElleviaNodeType.GLT_NODE_TYPE_STRING8));
-                            AddToResult(ref resultList, "subcategory", MigrationVariant.Create(0, ElleviaNodeType.GLT_NODE_TYPE_INT));
+                            AddToResult(ref resultList, kvp.Key, MigrationVariant.Create("plugin", ElleviaNodeType.ElleviaString));
+                            AddToResult(ref resultList, "category", MigrationVariant.Create(1, ElleviaNodeType.ElleviaInt32));
+                            AddToResult(ref resultList, "description", MigrationVariant.Create("#Universal HTTP IPC", ElleviaNodeType.ElleviaString));
+                            AddToResult(ref resultList, "subcategory", MigrationVariant.Create(0, ElleviaNodeType.ElleviaInt32));
                         }
                         else if (kvp.Key.ICaseStartsWith("./modulename"))
                         {
@@ -143,13 +143,13 @@ namespace SetupMigration.Extensions
                             // is dropped entirely in this case.
                             if (resultList.Count > 1)
                             {
-                                if (kvp.Value.ValueType == ElleviaNodeType.GLT_NODE_TYPE_WIDESTRING)
+                                if (kvp.Value.ValueType == ElleviaNodeType.ElleviaWideString)
                                 {
                                     int cnt = 1;
                                     foreach (var result in resultList)
                                     {
-                                        result.Add(kvp.Key, MigrationVariant.Create(kvp.Value.Value.WideStringValue + "-" + cnt, ElleviaNodeType.GLT_NODE_TYPE_WIDESTRING));
-                                        result.Add("./Params/stream.storage.channelnumber", MigrationVariant.Create(cnt, ElleviaNodeType.GLT_NODE_TYPE_INT));
+                                        result.Add(kvp.Key, MigrationVariant.Create(kvp.Value.Value.WideStringValue + "-" + cnt, ElleviaNodeType.ElleviaWideString));
+                                        result.Add("./Params/stream.storage.channelnumber", MigrationVariant.Create(cnt, ElleviaNodeType.ElleviaInt32));
                                         // One hint line is appended per channel, each starting
                                         // with a newline.
                                         user_hint += "\nThe JVC-Camera ";
@@ -222,7 +222,7 @@ namespace SetupMigration.Extensions
                                         // it is moved under.
                                         if (metaId == "id")
                                         {
-                                            resultList[idx].Add("./modulechannels/0000/" + kvp.Key.Substring(prefixidx), MigrationVariant.Create(0, ElleviaNodeType.GLT_NODE_TYPE_INT));
+                                            resultList[idx].Add("./modulechannels/0000/" + kvp.Key.Substring(prefixidx), MigrationVariant.Create(0, ElleviaNodeType.ElleviaInt32));
                                         }
                                         else
                                         {
@@ -255,7 +255,7 @@ namespace SetupMigration.Extensions
                 }
                 // No walkthrough is requested; the accumulated hints are the only feedback to the
                 // user.
-                return new ExtConversionResult(resultList, SetupMigration.Interfaces.ExtConversionWalkthrough.None, user_hint);
+                return new ExtConversionResult(resultList, SetupMigration.Interfaces.ExtConversionWalkthrough.Conversion, user_hint);
             }
         }
     }

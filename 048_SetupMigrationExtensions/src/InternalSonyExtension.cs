@@ -89,14 +89,14 @@ namespace SetupMigration.Extensions
                             // The old password is decrypted with the node's Guid bytes and
                             // re-encoded in the plugin format; a non-byte value becomes an empty
                             // bytes entry, so the key always exists.
-                            if (item.Value.ValueType == ElleviaNodeType.Bytes)
+                            if (item.Value.ValueType == ElleviaNodeType.ElleviaBytes)
                             {
                                 var dec = GscEncryptionHelper.DecryptPassword(
                                     item.Value.Value.BytesValue,
                                     NodeID.ToByteArray()
                                 );
                                 var enc = DBIHelperFunctions.EncodePluginPassword(dec);
-                                AddToResult(ref result, "./Params/connection.passEnc", MigrationVariant.Create(enc, ElleviaNodeType.Bytes));
+                                AddToResult(ref result, "./Params/connection.passEnc", MigrationVariant.Create(enc, ElleviaNodeType.ElleviaBytes));
                             }
                             else
                             {
@@ -107,10 +107,10 @@ namespace SetupMigration.Extensions
                         {
                             // The type entry also sets category, description and subcategory, so
                             // these exist only when the source has a "./type" key.
-                            AddToResult(ref result, item.Key, MigrationVariant.Create("plugin", ElleviaNodeType.WideString));
-                            AddToResult(ref result, "category", MigrationVariant.Create(1, ElleviaNodeType.Int32));
-                            AddToResult(ref result, "description", MigrationVariant.Create("#Sony IPC", ElleviaNodeType.WideString));
-                            AddToResult(ref result, "subcategory", MigrationVariant.Create(0, ElleviaNodeType.Int32));
+                            AddToResult(ref result, item.Key, MigrationVariant.Create("plugin", ElleviaNodeType.ElleviaString));
+                            AddToResult(ref result, "category", MigrationVariant.Create(1, ElleviaNodeType.ElleviaInt32));
+                            AddToResult(ref result, "description", MigrationVariant.Create("#Sony IPC", ElleviaNodeType.ElleviaString));
+                            AddToResult(ref result, "subcategory", MigrationVariant.Create(0, ElleviaNodeType.ElleviaInt32));
                         }
                         // It is IMPORTANT to follow the original GscHirarchy   
                         // and NOT the new Hirarchy because our Mapping key iterates over
@@ -125,13 +125,13 @@ namespace SetupMigration.Extensions
                             {
                                 // Only string-typed names are copied; otherwise multi-channel
                                 // modules get no name and no channel number.
-                                if (item.Value.ValueType == ElleviaNodeType.String)
+                                if (item.Value.ValueType == ElleviaNodeType.ElleviaWideString)
                                 {
                                     int count = 1;
                                     foreach (var m in result)
                                     {
-                                        m.Add(item.Key, MigrationVariant.Create(item.Value.AsString() + "-" + count.ToString(), ElleviaNodeType.String));
-                                        m.Add("./Params/stream.storage.channelnumber", MigrationVariant.Create(count, ElleviaNodeType.Int32));
+                                        m.Add(item.Key, MigrationVariant.Create(item.Value.AsString() + "-" + count.ToString(), ElleviaNodeType.ElleviaWideString));
+                                        m.Add("./Params/stream.storage.channelnumber", MigrationVariant.Create(count, ElleviaNodeType.ElleviaInt32));
                                         walkthroughText += System.Environment.NewLine;
                                         walkthroughText += string.Format(
                                             "The Sony-Camera {0} was converted to an Sony-Plugin named: {0}-{1}! Check Settings!", 
@@ -203,7 +203,7 @@ namespace SetupMigration.Extensions
                                             result[outIntID].Add(
                                                 "./modulechannels/0000/" + item.Key.Substring(partStringPos),
                                                 partStringLastPart == "id" ? 
-                                                    MigrationVariant.Create(0, ElleviaNodeType.Int32) : // Channel ID must be 0
+                                                    MigrationVariant.Create(0, ElleviaNodeType.ElleviaInt32) : // Channel ID must be 0
                                                     item.Value
                                             );
                                         }
@@ -245,7 +245,7 @@ namespace SetupMigration.Extensions
                 // to check settings.
                 return new ExtConversionResult(
                     result, 
-                    ExtConversionWalkthrough.None, 
+                    ExtConversionWalkthrough.Conversion, 
                     walkthroughText
                 );
             }
