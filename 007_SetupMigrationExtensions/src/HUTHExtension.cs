@@ -27,11 +27,11 @@ namespace SetupMigration.Extensions
         {
           foreach (KeyValuePair<string, MigrationVariant> vptr in Mapping)
           {
-            // The wildcard matches any channel name, and every match is kept but marked disabled
+            // The wildcard matches any channel name, and every match is kept but marked useless
             // rather than copied.
             if (StringEx.IsLike(vptr.Key, "./modulechannels/*/Licensed", StringComparer.CurrentCultureIgnoreCase))
             {
-              MigrationNote note = new MigrationNote { NoteType = MigrationNote.Type.disable, Message = "Unnecessary in G-Core" };
+              MigrationNote note = new MigrationNote { NoteType = MigrationNote.Type.Useless, Message = "Unnecessary in G-Core" };
               mig.Add(vptr, note);
             }
             else if (vptr.Key.ICaseStartsWith("./subtype"))

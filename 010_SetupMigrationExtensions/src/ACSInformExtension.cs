@@ -3,7 +3,6 @@ using System.ComponentModel.Composition;
 using System.Collections.Generic;
 using System.Diagnostics;
 using SetupMigration.Interfaces;
-using SetupMigration.Configuration;
 
 namespace SetupMigration.Extensions
 {
@@ -29,11 +28,11 @@ namespace SetupMigration.Extensions
                 {
                     foreach (KeyValuePair<string, MigrationVariant> keyValue in Mapping)
                     {
-                        // Licensing entries are copied through with a warning note attached rather
+                        // Licensing entries are copied through with a useless note attached rather
                         // than being dropped.
                         if (StringEx.IsLike(keyValue.Key, "./modulechannels/*/Licensed", StringComparer.CurrentCultureIgnoreCase))
                         {
-                            migMap.Add(keyValue, new MigrationNote{NoteType = MigrationNote.Type.Warning,
+                            migMap.Add(keyValue, new MigrationNote{NoteType = MigrationNote.Type.Useless,
                                 Message = "Unnecessary in G-Core"});
                             continue;
                         }

@@ -1,5 +1,4 @@
 using System;
-using DBI.Shared.Extensions;
 
 namespace SetupMigration.Extensions
 {

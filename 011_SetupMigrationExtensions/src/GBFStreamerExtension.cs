@@ -28,13 +28,13 @@ namespace SetupMigration.Extensions
                 {
                     foreach (var pair in Mapping)
                     {
-                        // Licence entries stay in the result but carry a warning note, so the user
+                        // Licence entries stay in the result but carry a useless note, so the user
                         // sees they are no longer needed.
                         if (pair.Key.IsLike("./modulechannels/*/Licensed", StringComparer.CurrentCultureIgnoreCase))
                         {
                             conv.Add(pair, new MigrationNote()
                                 {
-                                    NoteType = MigrationNote.Type.Warning,
+                                    NoteType = MigrationNote.Type.Useless,
                                     Message = "Unnecessary in G-Core"
                                 });
                         }
@@ -57,7 +57,7 @@ namespace SetupMigration.Extensions
                     }
 
                     return new ExtConversionResult(conv,
-                        ExtConversionWalkthrough.Unspecified,
+                        ExtConversionWalkthrough.Conversion,
                         string.Empty);
                 }
                 catch (Exception)

@@ -18,7 +18,7 @@ namespace SetupMigration.Extensions
         internal class JournalConverter : ISetupMigrationHardwareConverter
         {
             /// <summary>
-            /// Walks every setting once; licence flags become remove notes, serial number and
+            /// Walks every setting once; licence flags become useless notes, serial number and
             /// subtype get fixed values, everything else passes through.
             /// </summary>
             public override ExtConversionResult Convert(Guid NodeID, Dictionary<string, MigrationVariant> Mapping)
@@ -34,7 +34,7 @@ namespace SetupMigration.Extensions
                         {
                             result.Add(item, new MigrationNote()
                             {
-                                NoteType = MigrationNote.Type.Remove,
+                                NoteType = MigrationNote.Type.Useless,
                                 Message = "Unnecessary in G-Core",
                             });
                             continue;
@@ -63,7 +63,7 @@ namespace SetupMigration.Extensions
                     if (Debugger.IsAttached) Debugger.Break();
                     throw;
                 }
-                return new ExtConversionResult(result, ExtConversionWalkthrough.Success, "");
+                return new ExtConversionResult(result, ExtConversionWalkthrough.Conversion, "");
             }
         }
 

@@ -26,7 +26,7 @@ namespace SetupMigration.Extensions
                         // Order matters: the licence check runs first, so a key that also matched
                         // a later prefix would still only get the note.
                         if (pair.Key.IsLike(@"./modulechannels/*/Licensed", StringComparer.CurrentCultureIgnoreCase))
-                            result.Add(pair, new MigrationNote {NoteType = MigrationNote.Type.Undefined, Message = "Unnecessary in G-Core"});
+                            result.Add(pair, new MigrationNote {NoteType = MigrationNote.Type.Useless, Message = "Unnecessary in G-Core"});
                         else if (pair.Key.ICaseStartsWith(@"./serialnumber"))
                             result.Add(pair.Key, MigrationVariant.Create("ACS Garny", pair.Value.ValueType));
                         else if (pair.Key.ICaseStartsWith(@"./subtype"))

@@ -1,5 +1,3 @@
-using Gemini.Classes;
-using SetupMigration.Converter.Tools;
 using SetupMigration.Extensions;
 using System;
 using System.Collections.Generic;
@@ -42,7 +40,7 @@ namespace SetupMigration.Extensions
                         {
                             result.Add(variant, new MigrationNote()
                             {
-                                NoteType = MigrationNote.Type.Dropped,
+                                NoteType = MigrationNote.Type.Useless,
                                 Message = "Unnecessary in G-Core"
                             });
                         }

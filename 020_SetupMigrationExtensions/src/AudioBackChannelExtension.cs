@@ -1,4 +1,3 @@
-using GSetupMigration.Processing;
 using System;
 using System.ComponentModel.Composition;
 using System.Diagnostics;
@@ -39,7 +38,7 @@ namespace SetupMigration.Extensions
             {
               MigMapping.Add(entry, new MigrationNote() 
               { 
-                NoteType = MigrationNote.Type.Normal,
+                NoteType = MigrationNote.Type.Useless,
                 Message = "Unnecessary in G-Core"
               });
             }

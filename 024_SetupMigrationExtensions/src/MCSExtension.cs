@@ -32,7 +32,7 @@ namespace SetupMigration.Extensions
                         // carry the note.
                         if (StringEx.IsLike(s.Key, "./modulechannels/*/Licensed", StringComparer.CurrentCultureIgnoreCase))
                         {
-                            NewMap.Add(s, new MigrationNote() { NoteType = MigrationNote.Type.NOTIFICATION, Message = "Unnecessary in G-Core" });
+                            NewMap.Add(s, new MigrationNote() { NoteType = MigrationNote.Type.Useless, Message = "Unnecessary in G-Core" });
                         }
                         else if (s.Key.ICaseStartsWith("./subtype"))
                         {
@@ -51,7 +51,7 @@ namespace SetupMigration.Extensions
 
                     throw;
                 }
-                return new ExtConversionResult(NewMap, ExtConversionWalkthrough.ALWAYS, "");
+                return new ExtConversionResult(NewMap, ExtConversionWalkthrough.Conversion, "");
             }
         }
     }

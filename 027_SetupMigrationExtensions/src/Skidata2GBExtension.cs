@@ -28,10 +28,10 @@ namespace SetupMigration.Extensions
                 try {
                     foreach (var current_Map in Mapping) {
                         // Licence flags are dropped from the values, and each one is recorded with
-                        // a warning note instead.
+                        // a useless note instead.
                         if (current_Map.Key.IsLike ("./modulechannels/*/Licensed", StringComparer.CurrentCultureIgnoreCase)) {
                             result.Add (current_Map, new MigrationNote {
-                                NoteType = MigrationNote.Type.LogWarning,
+                                NoteType = MigrationNote.Type.Useless,
                                 Message = "Unnecessary in G-Core"
                             });
                             continue;
