@@ -1,0 +1,47 @@
+using System.Linq;
+using Xunit;
+
+namespace SetupMigration.Tests
+{
+    public class ModuleTestsA
+    {
+        /// <summary>The text of a value of the saved module with this name, at a path such as "Params/x".</summary>
+        static string Saved(string module, string path)
+        {
+            var m = Migration.OfShipped;
+            var node = m.Node("/Hardware/HardwareModules").Elements("Node")
+                .Single(x => x.Elements("Value").Any(v => (string)v.Attribute("Name") == "ModuleName" && v.Value == module));
+            return m.Value("/Hardware/HardwareModules/" + (string)node.Attribute("Name") + "/" + path);
+        }
+
+        [Theory]
+        [InlineData("Huth gate", "HUTH", null)]
+        [InlineData("Inform desk", "ACS Inform", "ACS Inform")]
+        [InlineData("GBF streamer", "GBF Streamer", "GBF Streamer 1")]
+        [InlineData("Event journal", "Journal", "ElleviaJournalSerial")]
+        [InlineData("Garny door", "ACS Garny", "ACS Garny")]
+        [InlineData("Keba door", "ACS Keba Passador", "ACS Keba Passador")]
+        [InlineData("Back channel", "Audio Back Channel", "{ABC Audio Back Channel}")]
+        [InlineData("Channel simulator", "Media Channel Simulator", null)]
+        [InlineData("Parking gate", "Skidata2GB", "Skidata2GBSerial")]
+        public void Convert_RenamesSubtypeAndSerialAndNotesLicensedFlags(string module, string subType, string serial)
+        {
+            Assert.Equal((subType, serial), (Saved(module, "SubType"), Saved(module, "SerialNumber")));
+            var entry = Migration.OfShipped.LogEntry(module);
+            Assert.Equal("Conversion succeeded.The conversion was successful.", (string)entry.Element("Description"));
+            var note = entry.Elements("Note").Single();
+            Assert.Equal(("Value ./ModuleChannels/0000/Licensed with True", "Useless", "Unnecessary in G-Core"),
+                ((string)note.Element("What"), (string)note.Element("Why"), (string)note.Element("Message")));
+            Assert.Equal("true", Saved(module, "ModuleChannels/0000/Licensed"));
+        }
+
+        [Theory]
+        [InlineData("Huth gate", "Terminal.08.Extended.Systemtime", "Terminal.08.Extended.Systemtim", "true")]
+        [InlineData("Back channel", "Gsc channel", "Ellevia channel", "2")]
+        [InlineData("Back channel", "Gsc user name", "Ellevia user name", "audio")]
+        public void Convert_RenamesParams(string module, string oldName, string newName, string value)
+        {
+            Assert.Equal((null, value), (Saved(module, "Params/" + oldName), Saved(module, "Params/" + newName)));
+        }
+    }
+}
