@@ -113,10 +113,10 @@ namespace SetupMigration.Extensions
                 // mapped parameters!
                 if (gscElleviaParamMap[key] == "connection.passEnc")
                 {
-                  // The password is stored encoded as a BLOB under "connection.passEnc" instead of
+                  // The password is stored encoded as bytes under "connection.passEnc" instead of
                   // passing the plain string on like the other mapped parameters.
                   byte[] rgbEncodedPass = DBIHelperFunctions.EncodePluginPassword(item.Value.AsString());
-                  conversions.Add("./Params/" + gscElleviaParamMap[key], MigrationVariant.Create(rgbEncodedPass, ElleviaNodeType.BLOB));
+                  conversions.Add("./Params/" + gscElleviaParamMap[key], MigrationVariant.Create(rgbEncodedPass, ElleviaNodeType.ElleviaBytes));
                 }
                 else
                 {
@@ -127,7 +127,7 @@ namespace SetupMigration.Extensions
               {
                 // other!
                 conversions.Add("./Params/__gsc__" + key, item.Value,
-                  new MigrationNote() { NoteType = MigrationNote.Type.RemovedDueToUnknownParameter });
+                  new MigrationNote() { NoteType = MigrationNote.Type.Info });
               }
             }
           }
@@ -139,9 +139,9 @@ namespace SetupMigration.Extensions
           if (Debugger.IsAttached) Debugger.Break();
           throw;
         }
-        // No walkthrough and an empty message are returned, even when unknown parameters were
+        // A plain conversion and an empty message are returned, even when unknown parameters were
         // flagged.
-        return new ExtConversionResult(conversions, ExtConversionWalkthrough.None, "");
+        return new ExtConversionResult(conversions, ExtConversionWalkthrough.Conversion, "");
       }
     }
   }

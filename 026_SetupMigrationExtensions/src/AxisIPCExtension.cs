@@ -1,4 +1,3 @@
-using SetupMigration.ConfiguratorProcessing;
 using SetupMigration.Extensions;
 using SetupMigration.Interfaces;
 using System;
@@ -91,7 +90,7 @@ namespace SetupMigration.Extensions
                                 {
                                     var lEncoded = DBIHelperFunctions.EncodePluginPassword(varItem.Value.AsString());
                                     lTargetMapping.Add("./Params/" + gscElleviaParamMap[sParamName],
-                                                       MigrationVariant.Create(lEncoded, ElleviaNodeType.Binary));
+                                                       MigrationVariant.Create(lEncoded, ElleviaNodeType.ElleviaBytes));
                                 }
                                 else
                                 {
@@ -120,7 +119,7 @@ namespace SetupMigration.Extensions
                     { Debugger.Break(); }
                     throw;
                 }
-                return new ExtConversionResult(lTargetMapping, ExtConversionWalkthrough.NoWalkthrough, "");
+                return new ExtConversionResult(lTargetMapping, ExtConversionWalkthrough.Conversion, "");
             }
         }
     }

@@ -121,7 +121,7 @@ namespace SetupMigration.Extensions
 									byte[] lPassword = DBIHelperFunctions.EncodePluginPassword(lItem.Value.AsString());
 
 									// Insert to the mapping
-									lMapping.Add("./Params/" + gscElleviaParamMap[lsParam], MigrationVariant.Create(lPassword, ElleviaNodeType.Password));
+									lMapping.Add("./Params/" + gscElleviaParamMap[lsParam], MigrationVariant.Create(lPassword, ElleviaNodeType.ElleviaBytes));
 								}
 								else
 								{
@@ -143,7 +143,7 @@ namespace SetupMigration.Extensions
 									lItem.Value,
 									new MigrationNote()
 									{
-										NoteType = MigrationNote.Type.GSCParameter
+										NoteType = MigrationNote.Type.Info
 									});
 							}
 						}
@@ -159,7 +159,7 @@ namespace SetupMigration.Extensions
 				}
 
 				//possible return values
-				return new ExtConversionResult(lMapping, ExtConversionWalkthrough.DoNotCallOnClusterSave, lsRet);
+				return new ExtConversionResult(lMapping, ExtConversionWalkthrough.Conversion, lsRet);
 			}//Convert
 		}//eoc
 	}//eoc

@@ -81,7 +81,7 @@ namespace SetupMigration.Extensions
                                 if (gscElleviaParamMap[lsParamkey] == "connection.passEnc")
                                 {
                                     var lbPassword = ALVEZO.Ellevia.Wrapper.DBI.DBIHelperFunctions.EncodePluginPassword(lKVp.Value.AsString());
-                                    lResult.Add("./Params/" + gscElleviaParamMap[lsParamkey], MigrationVariant.Create(lbPassword, ElleviaNodeType.gntBinary));
+                                    lResult.Add("./Params/" + gscElleviaParamMap[lsParamkey], MigrationVariant.Create(lbPassword, ElleviaNodeType.ElleviaBytes));
                                 }
                                 else
                                 {
@@ -91,8 +91,8 @@ namespace SetupMigration.Extensions
                             else
                             {
                                 // Unmapped parameters are kept under a "__gsc__" prefix with a
-                                // general note so they can be reviewed after migration.
-                                lResult.Add("./Params/__gsc__" + lsParamkey, lKVp.Value, new MigrationNote { NoteType = MigrationNote.Type.General });
+                                // info note so they can be reviewed after migration.
+                                lResult.Add("./Params/__gsc__" + lsParamkey, lKVp.Value, new MigrationNote { NoteType = MigrationNote.Type.Info });
                             }
                         }
                     }

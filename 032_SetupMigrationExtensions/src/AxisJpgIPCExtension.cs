@@ -103,11 +103,11 @@ namespace SetupMigration.Extensions
                             {
                                 if (gscElleviaParamMap[paramName] == "connection.passEnc")
                                 {
-                                    // The password is stored encoded as a blob rather than under
+                                    // The password is stored encoded as bytes rather than under
                                     // the source value's own type.
                                     byte[] encData = DBIHelperFunctions.EncodePluginPassword(keyValue.Value.AsString());
                                     newMigrM.Add("./Params/" + gscElleviaParamMap[paramName],
-                                                 MigrationVariant.Create(encData, ElleviaNodeType.Blob));
+                                                 MigrationVariant.Create(encData, ElleviaNodeType.ElleviaBytes));
                                 }
                                 else
                                 {
@@ -140,10 +140,10 @@ namespace SetupMigration.Extensions
                     throw;
                 }
 
-                // No walkthrough is requested. The note stays empty unless a modulename key was
+                // A plain conversion is returned. The note stays empty unless a modulename key was
                 // present.
                 return new ExtConversionResult(newMigrM, 
-                                               ExtConversionWalkthrough.None,
+                                               ExtConversionWalkthrough.Conversion,
                                                retnote);
             }
         }

@@ -102,7 +102,7 @@ namespace SetupMigration.Extensions
                                 if (gscElleviaParamMap[paramName] == "connection.passEnc")
                                 {
                                     byte[] encuser = DBIHelperFunctions.EncodePluginPassword(cur.Value.AsString());
-                                    ret.Add(@"./Params/" + gscElleviaParamMap[paramName], MigrationVariant.Create(encuser, ElleviaNodeType.ntBinary));
+                                    ret.Add(@"./Params/" + gscElleviaParamMap[paramName], MigrationVariant.Create(encuser, ElleviaNodeType.ElleviaBytes));
                                 }
                                 else
                                 {
@@ -112,7 +112,7 @@ namespace SetupMigration.Extensions
                             else
                             {
                                 // Prefix parameters with '__gsc__'
-                                ret.Add("./Params/__gsc__" + paramName, cur.Value, new MigrationNote() { NoteType = MigrationNote.Type.Debug });
+                                ret.Add("./Params/__gsc__" + paramName, cur.Value, new MigrationNote() { NoteType = MigrationNote.Type.Info });
                             }
                         }
                     }
@@ -125,8 +125,8 @@ namespace SetupMigration.Extensions
                         Debugger.Break();
                     throw;
                 }
-                // The result asks the migration to assign new node IDs to the converted channel.
-                return new ExtConversionResult(ret, ExtConversionWalkthrough.ChangeNodeIDs, messages);
+                // The camera is not available any more, so the result marks the channel as a dummy.
+                return new ExtConversionResult(ret, ExtConversionWalkthrough.Dummy, messages);
             }
         }
     }

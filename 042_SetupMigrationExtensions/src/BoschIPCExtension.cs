@@ -106,7 +106,7 @@ namespace SetupMigration.Extensions
                                     // The password goes into "connection.passEnc" in encoded
                                     // binary form, never as the plain string.
                                     byte[] encPassword = DBIHelperFunctions.EncodePluginPassword(keyValuePair.Value.AsString());
-                                    migrationMapping.Add("./Params/" + gscElleviaParamMap[strKey], MigrationVariant.Create(encPassword, ElleviaNodeType.Binary));
+                                    migrationMapping.Add("./Params/" + gscElleviaParamMap[strKey], MigrationVariant.Create(encPassword, ElleviaNodeType.ElleviaBytes));
                                 }
                                 else
                                 {
@@ -137,7 +137,7 @@ namespace SetupMigration.Extensions
                     throw;                        
                 }
                 // The notice stays empty when no "./modulename" entry was present.
-                return new ExtConversionResult(migrationMapping, ExtConversionWalkthrough.None, extraInfos);
+                return new ExtConversionResult(migrationMapping, ExtConversionWalkthrough.Conversion, extraInfos);
             }
         }
 

@@ -112,7 +112,7 @@ namespace SetupMigration.Extensions
                 if (gscElleviaParamMap[s] == "connection.passEnc")
                 {
                   var encPass = DBIHelperFunctions.EncodePluginPassword(entry.Value.AsString());
-                  result.Add("./Params/" + gscElleviaParamMap[s], MigrationVariant.Create(encPass, ElleviaNodeType.Binary));
+                  result.Add("./Params/" + gscElleviaParamMap[s], MigrationVariant.Create(encPass, ElleviaNodeType.ElleviaBytes));
                 }
                 else
                 {
@@ -130,7 +130,7 @@ namespace SetupMigration.Extensions
 
           // Added after the loop for every camera, so the result always holds this parameter, set
           // to an empty string.
-          result.Add("./Params/system.TvSystem", MigrationVariant.Create(string.Empty, ElleviaNodeType.StringZ));
+          result.Add("./Params/system.TvSystem", MigrationVariant.Create(string.Empty, ElleviaNodeType.ElleviaString));
         }
         catch (Exception)
         {
@@ -140,7 +140,7 @@ namespace SetupMigration.Extensions
           throw;
         }
 
-        return new ExtConversionResult(result, ExtConversionWalkthrough.None, "");
+        return new ExtConversionResult(result, ExtConversionWalkthrough.Conversion, "");
       }
     }
   }

@@ -67,7 +67,7 @@ namespace SetupMigration.Extensions
             /// writing the map into the target XML configuration file.
             /// </param>
             /// <returns>
-            /// Instance of ExtConversionResult containing the name of a SetupTemplate that should be picked by the caller. 
+            /// Instance of ExtConversionResult containing the converted mapping. 
             /// This instance also contains a report that contains additional user instructions.
             /// </returns>
             public override ExtConversionResult Convert(
@@ -173,13 +173,13 @@ namespace SetupMigration.Extensions
                                     //
                                     byte[]  pEncPassword = DBIHelperFunctions.EncodePluginPassword(element.Value.Value.WideStringValue);
 
-                                    // The encoded bytes are stored as BLOB whatever the source
+                                    // The encoded bytes are stored as bytes whatever the source
                                     // value type was. Continue then skips the plain copy below.
                                     mappedElements.Add(
                                         "./Params/" + gscElleviaParamMap[scElementKey],
                                         MigrationVariant.Create(
                                             pEncPassword,
-                                            ElleviaNodeType.BLOB
+                                            ElleviaNodeType.ElleviaBytes
                                             ));
                                     continue;
                                 }
@@ -217,7 +217,7 @@ namespace SetupMigration.Extensions
                 // We have nothing to report back to the SetupMigration engine,
                 // so an empty string is returned.
                 //
-                return new ExtConversionResult(mappedElements, ExtConversionWalkthrough.SetupToBeSelected, String.Empty);
+                return new ExtConversionResult(mappedElements, ExtConversionWalkthrough.Conversion, String.Empty);
             }
         }
     }

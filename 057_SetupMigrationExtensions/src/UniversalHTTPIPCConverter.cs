@@ -94,18 +94,18 @@ namespace SetupMigration.Extensions
                             if (gscElleviaParamMap.ContainsKey(lcParamName))
                             {
                                 // The password is the only parameter whose value changes type: the
-                                // string is encoded and stored as a Blob instead of being copied.
+                                // string is encoded and stored as bytes instead of being copied.
                                 if (gscElleviaParamMap[lcParamName] == "connection.passEnc")
                                 {
                                     byte[] gcReturnPassword = ALVEZO.Ellevia.Wrapper.DBI.DBIHelperFunctions.EncodePluginPassword(loElem.Value.AsString());
-                                    loResultMap.Add("./Params/" + gscElleviaParamMap[lcParamName], MigrationVariant.Create(gcReturnPassword, ElleviaNodeType.Blob));
+                                    loResultMap.Add("./Params/" + gscElleviaParamMap[lcParamName], MigrationVariant.Create(gcReturnPassword, ElleviaNodeType.ElleviaBytes));
 
                                 }
                                 else
                                     loResultMap.Add("./Params/" + gscElleviaParamMap[lcParamName], loElem.Value);
                             }
                             else
-                                loResultMap.Add("./Params/__gsc__" + lcParamName, loElem.Value, new MigrationNote { NoteType = MigrationNote.Type.Warning });
+                                loResultMap.Add("./Params/__gsc__" + lcParamName, loElem.Value, new MigrationNote { NoteType = MigrationNote.Type.Info });
                         }
                     }
                 }

@@ -36,7 +36,7 @@ namespace SetupMigration.Extensions
             /// </summary>
             static Dictionary<string, string> gscElleviaParamMap = new Dictionary<string, string>(StringComparer.CurrentCultureIgnoreCase) // Boolean, Password, Real, File, URL ...
             {
-                { "connection.Password", "connection.passEnc" }, // Password (encoded as ELLEVIA blob)
+                { "connection.Password", "connection.passEnc" }, // Password (encoded as bytes)
                 { "connection.Username", "connection.user" }, //String
 
                 { "connection.Storage.URI (Also for live is SingleStream)", "stream.storage.URI" }, // URL
@@ -103,10 +103,10 @@ namespace SetupMigration.Extensions
                                     if (gscElleviaParamMap[sParameterName] == "connection.passEnc")
                                     {
                                         // The password is re-encoded from its string form and
-                                        // stored as a ELLEVIA blob under the new name. The plain value
+                                        // stored as bytes under the new name. The plain value
                                         // is not written to the output.
                                         var encPwd = DBIHelperFunctions.EncodePluginPassword(kvp.Value.AsString());
-                                        ret.Add("./Params/" + gscElleviaParamMap[sParameterName], MigrationVariant.Create(encPwd, ElleviaNodeType.ELLEVIA_BLOB));
+                                        ret.Add("./Params/" + gscElleviaParamMap[sParameterName], MigrationVariant.Create(encPwd, ElleviaNodeType.ElleviaBytes));
                                     }
                                     else if (gscElleviaParamMap[sParameterName] == "stream.storage.URI")
                                     {
@@ -150,7 +150,7 @@ namespace SetupMigration.Extensions
                                     // Keep unknown parameters under a prefix and mark them as unsupported
                                     ret.Add("./Params/__gsc__" + sParameterName, kvp.Value, new MigrationNote
                                     {
-                                        NoteType = MigrationNote.Type.Unsupported
+                                        NoteType = MigrationNote.Type.Obsolete
                                     });
                                 }
                             }
@@ -166,9 +166,9 @@ namespace SetupMigration.Extensions
                         System.Diagnostics.Debugger.Break();
                     throw;
                 }
-                // Tells the caller the node is fully converted and that its children are taken
-                // along with it. Keys that match no branch above are left out of the result.
-                return new ExtConversionResult(ret, ExtConversionWalkthrough.CompleteAndTakeAllChildren, "");
+                // Tells the caller the node is a plain conversion. Keys that match no branch above
+                // are left out of the result.
+                return new ExtConversionResult(ret, ExtConversionWalkthrough.Conversion, "");
             }
         }
     }
