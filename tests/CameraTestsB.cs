@@ -1,0 +1,61 @@
+using System;
+using System.Linq;
+using System.Xml.Linq;
+using ALVEZO.Ellevia.Wrapper.DBI;
+using Xunit;
+
+namespace SetupMigration.Tests
+{
+    /// <summary>
+    /// The IP camera plug-ins that rename a camera's connection parameters and encode its password,
+    /// run on the shipped setup's modules 2500.. (each has user "viewer", password "pass1" and an
+    /// unknown parameter x.legacy).
+    /// </summary>
+    public class CameraTestsB
+    {
+        static XElement Module(string name)
+        {
+            return Migration.OfShipped.Node("/Hardware/HardwareModules").Elements("Node")
+                .Single(x => Text(x, "ModuleName") == name);
+        }
+
+        static string Text(XElement node, string name)
+        {
+            return node.Elements("Value").Where(x => (string)x.Attribute("Name") == name).Select(x => x.Value).SingleOrDefault();
+        }
+
+        [Theory]
+        [InlineData("025 Arecont yard", "ArecontVision IPC", "connection.host", "10.0.0.25", "Info")]
+        [InlineData("026 Axis gate", "Axis IPC", "connection.host", "10.0.0.26", "Info")]
+        [InlineData("030 SI-Cam lobby", "Universal HTTP IPC", "stream.storage.SnapshotUri", "http://10.0.0.30/mjpg/video.mjpg", "Info")]
+        [InlineData("031 E2 dock", "E2 IPC", "connection.host", "10.0.0.31", "Info")]
+        [InlineData("032 AxisJpg roof", "Universal HTTP IPC", "stream.storage.SnapshotUri", "http://10.0.0.32/mjpg/video.mjpg", "Info")]
+        [InlineData("035 ACTi door", "ACTiIPC not available at G-Core", "connection.host", "10.0.0.35", "Info")]
+        [InlineData("042 Bosch stairs", "Universal HTTP IPC", "stream.storage.SnapshotUri", "http://10.0.0.42/snap.jpg?JpegSize=XL&JpegQuality=21", "Info")]
+        [InlineData("045 E3 garage", "E3 IPC", "system.TvSystem", "", "Info")]
+        [InlineData("052 ProCash atm", "Procash 8000 IPC", "connection.host", "10.0.0.52", null)]
+        [InlineData("057 HTTP kiosk", "Universal HTTP IPC", "stream.storage.SnapshotUri", "http://10.0.0.57/snap.jpg", "Info")]
+        [InlineData("058 RTSP lane", "Universal RTSP IPC", "connection.Storage.IP", "10.0.0.58/live", "Obsolete")]
+        public void Convert_RenamesConnectionAndEncodesPassword(string name, string subType, string key, string value, string note)
+        {
+            var module = Module(name);
+            var param = module.Elements("Node").Single(x => (string)x.Attribute("Name") == "Params");
+            Assert.Equal(subType, Text(module, "SubType"));
+            Assert.Equal(value, Text(param, key));
+            Assert.Equal("viewer", Text(param, "connection.user"));
+            Assert.Equal(BitConverter.ToString(DBIHelperFunctions.EncodePluginPassword("pass1")), Text(param, "connection.passEnc"));
+            Assert.Equal("old", Text(param, "__gsc__x.legacy"));
+
+            var log = Migration.OfShipped.LogEntry(name);
+            Assert.Equal(note, log.Elements("Note").Where(x => x.Element("What").Value.Contains("__gsc__x.legacy")).Select(x => x.Element("Why").Value).SingleOrDefault());
+            // Only the ACTi camera, which the new system can't show, becomes a dummy.
+            Assert.Contains(name.StartsWith("035") ? "changed to a dummy" : "The conversion was successful", log.Element("Description").Value);
+        }
+
+        [Fact]
+        public void Convert_NumbersSerialsPerTypeAndSubType()
+        {
+            Assert.Equal(new[] { "Axis IPC 1", "Axis IPC 2" }, new[] { "026 Axis gate", "026 Axis hall" }.Select(x => Text(Module(x), "SerialNumber")));
+        }
+    }
+}
