@@ -40,14 +40,14 @@ namespace SetupMigration.Extensions
                         if (item.Key.Contains("SerialNumber", StringComparison.CurrentCultureIgnoreCase))
                         {
                             result.Add(item.Key,
-                                MigrationVariant.Create(serial, ElleviaNodeType.Plugin),
-                                new MigrationNote { NoteType = MigrationNote.Type.Warning, Message = "Serial number changed to G-Core serial number." });
+                                MigrationVariant.Create(serial, ElleviaNodeType.ElleviaString),
+                                new MigrationNote { NoteType = MigrationNote.Type.Info, Message = "Serial number changed to G-Core serial number." });
                         }
                         else if(item.Key.Contains("subtype", StringComparison.CurrentCultureIgnoreCase))
                         {
                             result.Add(item.Key,
-                                MigrationVariant.Create("gngcom", ElleviaNodeType.Plugin),
-                                new MigrationNote { NoteType = MigrationNote.Type.Warning, Message = "Subtype changed to G-Core subtype." });
+                                MigrationVariant.Create("gngcom", ElleviaNodeType.ElleviaString),
+                                new MigrationNote { NoteType = MigrationNote.Type.Info, Message = "Subtype changed to G-Core subtype." });
                         }
                         else
                         {
@@ -76,14 +76,14 @@ namespace SetupMigration.Extensions
                         if (item.Key.Contains("SerialNumber", StringComparison.CurrentCultureIgnoreCase))
                         {
                             result.Add(item.Key,
-                                MigrationVariant.Create(serial, ElleviaNodeType.Plugin),
-                                new MigrationNote { NoteType = MigrationNote.Type.Warning, Message = "Serial number changed to G-Core serial number." });
+                                MigrationVariant.Create(serial, ElleviaNodeType.ElleviaString),
+                                new MigrationNote { NoteType = MigrationNote.Type.Info, Message = "Serial number changed to G-Core serial number." });
                         }
                         else if (item.Key.Contains("subtype", StringComparison.CurrentCultureIgnoreCase))
                         {
                             result.Add(item.Key,
-                                MigrationVariant.Create("gngcom-atm", ElleviaNodeType.Plugin),
-                                new MigrationNote { NoteType = MigrationNote.Type.Warning, Message = "Subtype changed to G-Core subtype." });
+                                MigrationVariant.Create("gngcom-atm", ElleviaNodeType.ElleviaString),
+                                new MigrationNote { NoteType = MigrationNote.Type.Info, Message = "Subtype changed to G-Core subtype." });
                         }
                         else if (item.Key.Contains("GscCom", StringComparison.CurrentCultureIgnoreCase))
                         {
@@ -119,11 +119,11 @@ namespace SetupMigration.Extensions
                     {
                         if (item.Key.Contains("subtype", StringComparison.CurrentCultureIgnoreCase))
                         {
-                            // Reported as an error rather than a warning because the plugin's
+                            // The note tells that the plugin's
                             // function is lost after migration.
                             result.Add(item.Key,
-                                MigrationVariant.Create("ATM-Net-Dummy", ElleviaNodeType.Plugin),
-                                new MigrationNote { NoteType = MigrationNote.Type.Error, Message = "ATM-Net plugin is not available in G-Core, changed to ATM-Net-dummy plugin." });
+                                MigrationVariant.Create("ATM-Net-Dummy", ElleviaNodeType.ElleviaString),
+                                new MigrationNote { NoteType = MigrationNote.Type.Info, Message = "ATM-Net plugin is not available in G-Core, changed to ATM-Net-dummy plugin." });
                         }
                         else
                         {
@@ -131,9 +131,9 @@ namespace SetupMigration.Extensions
                         }
                     }
                     // Unlike the other converters, this result passes
-                    // ExtConversionWalkthrough.Allow with an empty string, so the migration can
-                    // proceed despite the error note.
-                    return new ExtConversionResult(result, ExtConversionWalkthrough.Allow, "");
+                    // ExtConversionWalkthrough.Dummy with an empty string, so the migration can
+                    // proceed with the placeholder.
+                    return new ExtConversionResult(result, ExtConversionWalkthrough.Dummy, "");
                 }
                 catch (Exception) { if (Debugger.IsAttached) Debugger.Break(); throw; }
             }

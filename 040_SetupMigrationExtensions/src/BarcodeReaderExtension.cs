@@ -74,38 +74,38 @@ namespace SetupMigration.Extensions {
 
                     // These keys have no "./Params/" prefix, unlike the defaults added below.
                     scannerIDs.ForEach(x => {
-                        result.Add($"Scanner.{x}.IsActive", MigrationVariant.Create(true, ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType.Bool));
+                        result.Add($"Scanner.{x}.IsActive", MigrationVariant.Create(true, ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType.ElleviaBool));
                     });
                     scannerIDs.ForEach(x => {
-                        result.Add($"Scanner.{x}.Ser.TerminationChars", MigrationVariant.Create("", ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType.String));
+                        result.Add($"Scanner.{x}.Ser.TerminationChars", MigrationVariant.Create("", ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType.ElleviaString));
                     });
 
                     // Builds (name, value, type) triples so the defaults below can be listed as a
                     // table.
                     var PropsToAdd = new Func<string, object, ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType, Tuple<string, object, ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType>>((x1, x2, x3) => Tuple.Create(x1, x2, x3));
                     var ToAdd = new List<Tuple<string, object, ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType>>() {
-                        PropsToAdd("Scanner.Count", scannerIDs.Count, ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType.Int),
-                        PropsToAdd($"Area.Count", 0, ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType.Int),
-                        PropsToAdd($"AdvancedOutput.Active", true, ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType.Bool),
-                        PropsToAdd($"AdvancedOutput.Count", 0, ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType.Int),
-                        PropsToAdd("AdvancedOutput.SendActionWithoungProcessing", false, ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType.Bool),
-                        PropsToAdd("Options.SendActionAtDeregistration", true, ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType.Bool),
-                        PropsToAdd("Options.SendActionAtRegistration", true, ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType.Bool),
-                        PropsToAdd("Options.SubscribeBarcodeData", false, ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType.Bool),
-                        PropsToAdd("Options.SubscribeDigitalInput", false, ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType.Bool),
-                        PropsToAdd("Options.SubscribeLogBarcodeData", false, ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType.Bool),
-                        PropsToAdd("Options.SubscribeLogBarcodeID", false, ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType.Bool),
-                        PropsToAdd("TACI.CommandRegularExpression", string.Empty, ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType.String),
-                        PropsToAdd("TACI.CommandTerminationChars", "{CR}{LF}", ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType.String),
-                        PropsToAdd("TACI.FileScanConnectMode", false, ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType.Bool),
-                        PropsToAdd("TACI.FormatASCIIReply", "{0};{1}{2}", ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType.String),
-                        PropsToAdd("TACI.FormatBinaryReply", "0000{0}{1}", ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType.String),
-                        PropsToAdd("TACI.FormatReceivedActions", ":{0}{CR}{LF}", ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType.String),
-                        PropsToAdd("TACI.MaxTCPConnections", 100, ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType.Int),
-                        PropsToAdd("TACI.SendAllActions", true, ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType.Bool),
-                        PropsToAdd("TACI.TCPEnabled", false, ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType.Bool),
-                        PropsToAdd("TACI.TCPPort", 13010, ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType.Int),
-                        PropsToAdd("TACI.TCPSendReply", true, ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType.Bool)
+                        PropsToAdd("Scanner.Count", scannerIDs.Count, ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType.ElleviaInt32),
+                        PropsToAdd($"Area.Count", 0, ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType.ElleviaInt32),
+                        PropsToAdd($"AdvancedOutput.Active", true, ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType.ElleviaBool),
+                        PropsToAdd($"AdvancedOutput.Count", 0, ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType.ElleviaInt32),
+                        PropsToAdd("AdvancedOutput.SendActionWithoungProcessing", false, ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType.ElleviaBool),
+                        PropsToAdd("Options.SendActionAtDeregistration", true, ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType.ElleviaBool),
+                        PropsToAdd("Options.SendActionAtRegistration", true, ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType.ElleviaBool),
+                        PropsToAdd("Options.SubscribeBarcodeData", false, ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType.ElleviaBool),
+                        PropsToAdd("Options.SubscribeDigitalInput", false, ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType.ElleviaBool),
+                        PropsToAdd("Options.SubscribeLogBarcodeData", false, ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType.ElleviaBool),
+                        PropsToAdd("Options.SubscribeLogBarcodeID", false, ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType.ElleviaBool),
+                        PropsToAdd("TACI.CommandRegularExpression", string.Empty, ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType.ElleviaString),
+                        PropsToAdd("TACI.CommandTerminationChars", "{CR}{LF}", ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType.ElleviaString),
+                        PropsToAdd("TACI.FileScanConnectMode", false, ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType.ElleviaBool),
+                        PropsToAdd("TACI.FormatASCIIReply", "{0};{1}{2}", ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType.ElleviaString),
+                        PropsToAdd("TACI.FormatBinaryReply", "0000{0}{1}", ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType.ElleviaString),
+                        PropsToAdd("TACI.FormatReceivedActions", ":{0}{CR}{LF}", ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType.ElleviaString),
+                        PropsToAdd("TACI.MaxTCPConnections", 100, ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType.ElleviaInt32),
+                        PropsToAdd("TACI.SendAllActions", true, ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType.ElleviaBool),
+                        PropsToAdd("TACI.TCPEnabled", false, ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType.ElleviaBool),
+                        PropsToAdd("TACI.TCPPort", 13010, ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType.ElleviaInt32),
+                        PropsToAdd("TACI.TCPSendReply", true, ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType.ElleviaBool)
                     };
 
                     // Every default key gets the "./Params/" prefix before it is added.

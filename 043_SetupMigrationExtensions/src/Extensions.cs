@@ -65,16 +65,16 @@ namespace SetupMigration.Extensions
                             // Every "./type" entry is replaced by a plug-in entry. The added
                             // category, description and subcategory keys are fixed, so a second
                             // "./type" match adds them again.
-                            lowerMap.Add(kvp.Key, MigrationVariant.Create("plugin", ElleviaNodeType.ElleviaNtString));
-                            lowerMap.Add("category", MigrationVariant.Create(1, ElleviaNodeType.ElleviaNtInteger));
-                            lowerMap.Add("description", MigrationVariant.Create("VIPCam, Cam2IP or VIPCamSpeedDome are not available at G-Core!", ElleviaNodeType.ElleviaNtString));
-                            lowerMap.Add("subcategory", MigrationVariant.Create(0, ElleviaNodeType.ElleviaNtInteger));
+                            lowerMap.Add(kvp.Key, MigrationVariant.Create("plugin", ElleviaNodeType.ElleviaString));
+                            lowerMap.Add("category", MigrationVariant.Create(1, ElleviaNodeType.ElleviaInt32));
+                            lowerMap.Add("description", MigrationVariant.Create("VIPCam, Cam2IP or VIPCamSpeedDome are not available at G-Core!", ElleviaNodeType.ElleviaString));
+                            lowerMap.Add("subcategory", MigrationVariant.Create(0, ElleviaNodeType.ElleviaInt32));
                         }
                         else if (kvp.Key.ICaseStartsWith("./subtype"))
                         {
                             // The original subtype value is dropped and the key is written as
                             // "subtype", without the "./" prefix of the source key.
-                            lowerMap.Add("subtype", MigrationVariant.Create("VIPCam, Cam2IP or VIPCamSpeedDome are not available at G-Core!", ElleviaNodeType.ElleviaNtString));
+                            lowerMap.Add("subtype", MigrationVariant.Create("VIPCam, Cam2IP or VIPCamSpeedDome are not available at G-Core!", ElleviaNodeType.ElleviaString));
                         }
                         else
                         {
@@ -90,9 +90,9 @@ namespace SetupMigration.Extensions
                     // rethrown with its original stack.
                     throw;
                 }
-                // SHOW is returned even when cOutput is empty, which happens when no module name
+                // Dummy is returned even when cOutput is empty, which happens when no module name
                 // key was present.
-                return new ExtConversionResult(lowerMap, ExtConversionWalkthrough.SHOW, cOutput);
+                return new ExtConversionResult(lowerMap, ExtConversionWalkthrough.Dummy, cOutput);
             }
         }
     }

@@ -34,10 +34,10 @@ namespace SetupMigration.Extensions
                     foreach (var kvp in Mapping)
                     {
                         // Checked before the prefix rules, so a licence key is never rewritten; it
-                        // is passed to the result with an info note instead of a value.
+                        // is passed to the result with its value and a Useless note.
                         if (kvp.Key.IsLike("./modulechannels/*/Licensed", StringComparer.CurrentCultureIgnoreCase))
                         {
-                            RV.Add(kvp, new MigrationNote{ NoteType = MigrationNote.Type.INFO , Message = "Unnecessary in G-Core"});
+                            RV.Add(kvp, new MigrationNote{ NoteType = MigrationNote.Type.Useless , Message = "Unnecessary in G-Core"});
                         }
                         else if (kvp.Key.ICaseStartsWith("./description"))
                         {

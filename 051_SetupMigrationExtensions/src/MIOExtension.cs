@@ -8,12 +8,7 @@ using System.IO;
 using ALVEZO.Ellevia.Wrapper;
 using ALVEZO.Ellevia.Wrapper.DBI;
 using SetupMigration.Interfaces;
-using SetupMigration.DBCIO.Extensions;
-using SetupMigration.DBCIO;
-using SetupMigration.Processing;
 using SetupMigration;
-using Ellevia.SetupMigration;
-using Ellevia.DataBase;
 
 namespace SetupMigration.Extensions
 {
@@ -62,7 +57,7 @@ namespace SetupMigration.Extensions
 					throw;
 				}
 
-				return new ExtConversionResult(resultMapping, ExtConversionWalkthrough.None, "");
+				return new ExtConversionResult(resultMapping, ExtConversionWalkthrough.Conversion, "");
 			}
 		}
 
@@ -88,7 +83,7 @@ namespace SetupMigration.Extensions
 					throw;
 				}
 
-				return new ExtConversionResult(resultMapping, ExtConversionWalkthrough.None, "");
+				return new ExtConversionResult(resultMapping, ExtConversionWalkthrough.Conversion, "");
 			}
 		}
 		
@@ -114,7 +109,7 @@ namespace SetupMigration.Extensions
 					throw;
 				}
 
-				return new ExtConversionResult(resultMapping, ExtConversionWalkthrough.None, "");
+				return new ExtConversionResult(resultMapping, ExtConversionWalkthrough.Conversion, "");
 			}
 		}
 		
@@ -138,7 +133,7 @@ namespace SetupMigration.Extensions
 							// The original subtype value is discarded and replaced with the dummy
 							// USB alarm node type. The Info note attached here is how the user
 							// learns about the switch.
-							resultMapping.Add(m.Key, MigrationVariant.Create("IOI43a/ab USB Alarm-I/O-DUMMY", ElleviaNodeType.UsbAlarmIO), new MigrationNote() { NoteType = MigrationNote.Type.Info,
+							resultMapping.Add(m.Key, MigrationVariant.Create("IOI43a/ab USB Alarm-I/O-DUMMY", ElleviaNodeType.ElleviaString), new MigrationNote() { NoteType = MigrationNote.Type.Info,
 								Message = "GeViScope IOI43 not working on G-Core, changed to dummy node." });
 						}
 						else
@@ -154,8 +149,8 @@ namespace SetupMigration.Extensions
 				}
 
 				// Unlike the other three converters, this result uses
-				// ExtConversionWalkthrough.Plugin rather than None.
-				return new ExtConversionResult(resultMapping, ExtConversionWalkthrough.Plugin, "");
+				// ExtConversionWalkthrough.Dummy rather than Conversion.
+				return new ExtConversionResult(resultMapping, ExtConversionWalkthrough.Dummy, "");
 			}
 		}
 	}

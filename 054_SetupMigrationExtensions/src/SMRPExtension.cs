@@ -33,14 +33,14 @@ namespace SetupMigration.Extensions
                 {
                     // One empty string variant is reused for cleared passwords and all added
                     // server fields.
-                    var starMMI = MigrationVariant.Create(String.Empty, ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType.ColVarString);
+                    var starMMI = MigrationVariant.Create(String.Empty, ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType.ElleviaString);
 
                     foreach ( var param in Mapping )
                     {
-                        // Licence flags pass through unchanged but carry an information note
+                        // Licence flags pass through unchanged but carry a Useless note
                         // instead of being dropped.
                         if ( param.Key.IsLike( "./modulechannels/*/Licensed", StringComparer.CurrentCultureIgnoreCase ) )
-                            result.Add( param, new MigrationNote { NoteType = MigrationNote.Type.Information, Message = "Unnecessary in G-Core" } );
+                            result.Add( param, new MigrationNote { NoteType = MigrationNote.Type.Useless, Message = "Unnecessary in G-Core" } );
                         else if( param.Key.ICaseStartsWith( "./serialnumber" ) ) 
                             result.Add( param.Key, MigrationVariant.Create( "SMRP {inc:n} Serial", param.Value.ValueType ) );
                         else if( param.Key.ICaseStartsWith( "./subtype" ) ) 

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Diagnostics;
 
-using ElleviaDB;
 
 namespace SetupMigration.Extensions
 {
@@ -113,7 +112,7 @@ namespace SetupMigration.Extensions
                     throw;
                 }
 
-                return new ExtConversionResult(result, ExtConversionWalkthrough.Playthrough, string.Empty);
+                return new ExtConversionResult(result, ExtConversionWalkthrough.Conversion, string.Empty);
             }
         }// TACIConverter
     }// CanConvertSome

@@ -58,7 +58,7 @@ namespace SetupMigration.Extensions
                         System.Diagnostics.Debugger.Break();
                     throw;
                 }
-                return new ExtConversionResult( migrationMapping, ExtConversionWalkthrough.None, string.Empty );
+                return new ExtConversionResult( migrationMapping, ExtConversionWalkthrough.Conversion, string.Empty );
             }
         }
 
