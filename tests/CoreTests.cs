@@ -43,7 +43,7 @@ namespace SetupMigration.Tests
         {
             var m = Migration.OfShipped;
             Assert.StartsWith("Conversion failed", (string)m.LogEntry("Unknown box").Element("Description"));
-            Assert.Null(m.Node("/Hardware/HardwareModules/0000"));
+            Assert.DoesNotContain(m.Saved.Descendants("Value"), x => x.Value == "No Such Device");
             var failed = m.Controller.ConversionResult.FailedXml.Root.Descendants("Value")
                 .Single(x => (string)x.Element("Name") == "SubType");
             Assert.Contains("No Such Device", failed.Value);
