@@ -72,12 +72,12 @@ namespace SetupMigration.Extensions {
                         }
                     }
 
-                    // These keys have no "./Params/" prefix, unlike the defaults added below.
+                    // These keys go under "./Params/" beside the scanner parameters read above.
                     scannerIDs.ForEach(x => {
-                        result.Add($"Scanner.{x}.IsActive", MigrationVariant.Create(true, ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType.ElleviaBool));
+                        result.Add($"./Params/Scanner.{x}.IsActive", MigrationVariant.Create(true, ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType.ElleviaBool));
                     });
                     scannerIDs.ForEach(x => {
-                        result.Add($"Scanner.{x}.Ser.TerminationChars", MigrationVariant.Create("", ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType.ElleviaString));
+                        result.Add($"./Params/Scanner.{x}.Ser.TerminationChars", MigrationVariant.Create("", ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType.ElleviaString));
                     });
 
                     // Builds (name, value, type) triples so the defaults below can be listed as a
