@@ -15,8 +15,7 @@ namespace SetupMigration.Tests
     {
         static XElement Value(int camera, string name)
         {
-            return Migration.OfShipped.Node("/Hardware/HardwareModules").Elements("Node")
-                .Single(x => x.Elements("Value").Any(v => (string)v.Attribute("Name") == "ModuleName" && v.Value == "Camera " + camera))
+            return Migration.OfShipped.Node(Migration.OfShipped.ModulePath("Camera " + camera))
                 .Descendants("Value").Single(x => (string)x.Attribute("Name") == name);
         }
 

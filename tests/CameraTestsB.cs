@@ -15,8 +15,7 @@ namespace SetupMigration.Tests
     {
         static XElement Module(string name)
         {
-            return Migration.OfShipped.Node("/Hardware/HardwareModules").Elements("Node")
-                .Single(x => Text(x, "ModuleName") == name);
+            return Migration.OfShipped.Node(Migration.OfShipped.ModulePath(name));
         }
 
         static string Text(XElement node, string name)

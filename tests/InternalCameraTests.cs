@@ -11,9 +11,7 @@ namespace SetupMigration.Tests
         /// <summary>The saved paths, in order, of the modules whose module name begins with this text.</summary>
         static string[] ModulePaths(string name)
         {
-            return Migration.OfShipped.Node("/Hardware/HardwareModules").Elements("Node")
-                .Where(x => x.Elements("Value").Any(v => (string)v.Attribute("Name") == "modulename" && v.Value.StartsWith(name)))
-                .Select(x => "/Hardware/HardwareModules/" + (string)x.Attribute("Name")).ToArray();
+            return Migration.OfShipped.ModulePaths(x => x.StartsWith(name));
         }
 
         [Theory]

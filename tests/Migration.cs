@@ -45,6 +45,19 @@ namespace SetupMigration.Tests
                 .Aggregate(Saved.Root, (node, name) => node == null ? null : node.Elements("Node").FirstOrDefault(x => (string)x.Attribute("Name") == name));
         }
 
+        /// <summary>The saved paths, in order, of the hardware modules whose module name passes the test.</summary>
+        public string[] ModulePaths(Func<string, bool> name)
+        {
+            return Node("/Hardware/HardwareModules").Elements("Node")
+                .Where(x => x.Elements("Value").Any(v => string.Equals((string)v.Attribute("Name"), "ModuleName", StringComparison.OrdinalIgnoreCase) && name(v.Value)))
+                .Select(x => "/Hardware/HardwareModules/" + (string)x.Attribute("Name")).ToArray();
+        }
+
+        public string ModulePath(string name)
+        {
+            return ModulePaths(x => x == name).Single();
+        }
+
         /// <summary>The text of the value at a path such as "/System/IO/Inputs/0000/Pin", or null.</summary>
         public string Value(string path)
         {

@@ -8,10 +8,7 @@ namespace SetupMigration.Tests
         /// <summary>The text of a value of the saved module with this name, at a path such as "Params/x".</summary>
         static string Saved(string module, string path)
         {
-            var m = Migration.OfShipped;
-            var node = m.Node("/Hardware/HardwareModules").Elements("Node")
-                .Single(x => x.Elements("Value").Any(v => (string)v.Attribute("Name") == "ModuleName" && v.Value == module));
-            return m.Value("/Hardware/HardwareModules/" + (string)node.Attribute("Name") + "/" + path);
+            return Migration.OfShipped.Value(Migration.OfShipped.ModulePath(module) + "/" + path);
         }
 
         [Theory]

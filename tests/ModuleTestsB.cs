@@ -15,9 +15,7 @@ namespace SetupMigration.Tests
         /// <summary>The saved value at a path under the converted module of this name, or null.</summary>
         static string Value(string module, string path)
         {
-            var node = M.Node("/Hardware/HardwareModules").Elements("Node").Single(x => x.Elements("Value")
-                .Any(v => (string)v.Attribute("Name") == "ModuleName" && v.Value == module));
-            return M.Value("/Hardware/HardwareModules/" + (string)node.Attribute("Name") + "/" + path);
+            return M.Value(M.ModulePath(module) + "/" + path);
         }
 
         /// <summary>The log note of the module on the value at this key.</summary>
