@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Xml.Linq;
 using ALVEZO.Ellevia.Wrapper.DBI;
 using Xunit;
 
@@ -13,16 +12,6 @@ namespace SetupMigration.Tests
     /// </summary>
     public class CameraTestsB
     {
-        static XElement Module(string name)
-        {
-            return Migration.OfShipped.Node(Migration.OfShipped.ModulePath(name));
-        }
-
-        static string Text(XElement node, string name)
-        {
-            return node.Elements("Value").Where(x => (string)x.Attribute("Name") == name).Select(x => x.Value).SingleOrDefault();
-        }
-
         [Theory]
         [InlineData("025 Arecont yard", "ArecontVision IPC", "connection.host", "10.0.0.25", "Info")]
         [InlineData("026 Axis gate", "Axis IPC", "connection.host", "10.0.0.26", "Info")]
@@ -37,15 +26,14 @@ namespace SetupMigration.Tests
         [InlineData("058 RTSP lane", "Universal RTSP IPC", "connection.Storage.IP", "10.0.0.58/live", "Obsolete")]
         public void Convert_RenamesConnectionAndEncodesPassword(string name, string subType, string key, string value, string note)
         {
-            var module = Module(name);
-            var param = module.Elements("Node").Single(x => (string)x.Attribute("Name") == "Params");
-            Assert.Equal(subType, Text(module, "SubType"));
-            Assert.Equal(value, Text(param, key));
-            Assert.Equal("viewer", Text(param, "connection.user"));
-            Assert.Equal(BitConverter.ToString(DBIHelperFunctions.EncodePluginPassword("pass1")), Text(param, "connection.passEnc"));
-            Assert.Equal("old", Text(param, "__gsc__x.legacy"));
+            var m = Migration.OfShipped;
+            Assert.Equal(subType, m.ModuleValue(name, "SubType"));
+            Assert.Equal(value, m.ModuleValue(name, "Params/" + key));
+            Assert.Equal("viewer", m.ModuleValue(name, "Params/connection.user"));
+            Assert.Equal(BitConverter.ToString(DBIHelperFunctions.EncodePluginPassword("pass1")), m.ModuleValue(name, "Params/connection.passEnc"));
+            Assert.Equal("old", m.ModuleValue(name, "Params/__gsc__x.legacy"));
 
-            var log = Migration.OfShipped.LogEntry(name);
+            var log = m.LogEntry(name);
             Assert.Equal(note, log.Elements("Note").Where(x => x.Element("What").Value.Contains("__gsc__x.legacy")).Select(x => x.Element("Why").Value).SingleOrDefault());
             // Only the ACTi camera, which the new system can't show, becomes a dummy.
             Assert.Contains(name.StartsWith("035") ? "changed to a dummy" : "The conversion was successful", log.Element("Description").Value);
@@ -54,7 +42,7 @@ namespace SetupMigration.Tests
         [Fact]
         public void Convert_NumbersSerialsPerTypeAndSubType()
         {
-            Assert.Equal(new[] { "Axis IPC 1", "Axis IPC 2" }, new[] { "026 Axis gate", "026 Axis hall" }.Select(x => Text(Module(x), "SerialNumber")));
+            Assert.Equal(new[] { "Axis IPC 1", "Axis IPC 2" }, new[] { "026 Axis gate", "026 Axis hall" }.Select(x => Migration.OfShipped.ModuleValue(x, "SerialNumber")));
         }
     }
 }

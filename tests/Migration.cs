@@ -58,6 +58,12 @@ namespace SetupMigration.Tests
             return ModulePaths(x => x == name).Single();
         }
 
+        /// <summary>The text of a value of the saved module with this name, at a path such as "Params/x", or null.</summary>
+        public string ModuleValue(string module, string path)
+        {
+            return Value(ModulePath(module) + "/" + path);
+        }
+
         /// <summary>The text of the value at a path such as "/System/IO/Inputs/0000/Pin", or null.</summary>
         public string Value(string path)
         {

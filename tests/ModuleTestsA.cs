@@ -5,12 +5,6 @@ namespace SetupMigration.Tests
 {
     public class ModuleTestsA
     {
-        /// <summary>The text of a value of the saved module with this name, at a path such as "Params/x".</summary>
-        static string Saved(string module, string path)
-        {
-            return Migration.OfShipped.Value(Migration.OfShipped.ModulePath(module) + "/" + path);
-        }
-
         [Theory]
         [InlineData("Huth gate", "HUTH", null)]
         [InlineData("Inform desk", "ACS Inform", "ACS Inform")]
@@ -23,13 +17,13 @@ namespace SetupMigration.Tests
         [InlineData("Parking gate", "Skidata2GB", "Skidata2GBSerial")]
         public void Convert_RenamesSubtypeAndSerialAndNotesLicensedFlags(string module, string subType, string serial)
         {
-            Assert.Equal((subType, serial), (Saved(module, "SubType"), Saved(module, "SerialNumber")));
+            Assert.Equal((subType, serial), (Migration.OfShipped.ModuleValue(module, "SubType"), Migration.OfShipped.ModuleValue(module, "SerialNumber")));
             var entry = Migration.OfShipped.LogEntry(module);
             Assert.Equal("Conversion succeeded.The conversion was successful.", (string)entry.Element("Description"));
             var note = entry.Elements("Note").Single();
             Assert.Equal(("Value ./ModuleChannels/0000/Licensed with True", "Useless", "Unnecessary in G-Core"),
                 ((string)note.Element("What"), (string)note.Element("Why"), (string)note.Element("Message")));
-            Assert.Equal("true", Saved(module, "ModuleChannels/0000/Licensed"));
+            Assert.Equal("true", Migration.OfShipped.ModuleValue(module, "ModuleChannels/0000/Licensed"));
         }
 
         [Theory]
@@ -38,7 +32,7 @@ namespace SetupMigration.Tests
         [InlineData("Back channel", "Gsc user name", "Ellevia user name", "audio")]
         public void Convert_RenamesParams(string module, string oldName, string newName, string value)
         {
-            Assert.Equal((null, value), (Saved(module, "Params/" + oldName), Saved(module, "Params/" + newName)));
+            Assert.Equal((null, value), (Migration.OfShipped.ModuleValue(module, "Params/" + oldName), Migration.OfShipped.ModuleValue(module, "Params/" + newName)));
         }
     }
 }

@@ -12,12 +12,6 @@ namespace SetupMigration.Tests
     {
         static Migration M { get { return Migration.OfShipped; } }
 
-        /// <summary>The saved value at a path under the converted module of this name, or null.</summary>
-        static string Value(string module, string path)
-        {
-            return M.Value(M.ModulePath(module) + "/" + path);
-        }
-
         /// <summary>The log note of the module on the value at this key.</summary>
         static XElement Note(string module, string key)
         {
@@ -38,8 +32,8 @@ namespace SetupMigration.Tests
         public void Convert_GivesTheModuleItsNewSubtypeAndSerial(string module, string subType, string serial)
         {
             Assert.EndsWith("The conversion was successful.", (string)M.LogEntry(module).Element("Description"));
-            Assert.Equal(subType, Value(module, "SubType"));
-            Assert.Equal(serial, Value(module, "SerialNumber"));
+            Assert.Equal(subType, M.ModuleValue(module, "SubType"));
+            Assert.Equal(serial, M.ModuleValue(module, "SerialNumber"));
         }
 
         [Theory]
@@ -48,8 +42,8 @@ namespace SetupMigration.Tests
         public void Convert_TurnsAModuleWithNoSuccessorIntoADummy(string module, string subType, string serial, string message)
         {
             Assert.EndsWith("changed to a dummy.", (string)M.LogEntry(module).Element("Description"));
-            Assert.Equal(subType, Value(module, "SubType"));
-            Assert.Equal(serial, Value(module, "SerialNumber"));
+            Assert.Equal(subType, M.ModuleValue(module, "SubType"));
+            Assert.Equal(serial, M.ModuleValue(module, "SerialNumber"));
             Assert.Equal("Info", (string)Note(module, "./SubType").Element("Why"));
             Assert.EndsWith(message, (string)Note(module, "./SubType").Element("Message"));
         }
@@ -62,7 +56,7 @@ namespace SetupMigration.Tests
         {
             var note = Note(module, "./ModuleChannels/0000/Licensed");
             Assert.Equal((why, "Unnecessary in G-Core"), ((string)note.Element("Why"), (string)note.Element("Message")));
-            Assert.NotNull(Value(module, "ModuleChannels/0000/Licensed"));
+            Assert.NotNull(M.ModuleValue(module, "ModuleChannels/0000/Licensed"));
         }
 
         [Fact]
@@ -70,20 +64,20 @@ namespace SetupMigration.Tests
         {
             foreach (var module in new[] { "Com port", "Com ATM" })
                 Assert.Equal(new[] { "Info", "Info" }, M.LogEntry(module).Elements("Note").Select(x => (string)x.Element("Why")));
-            Assert.Equal("2", Value("Com ATM", "Params/ElleviaComPort"));
-            Assert.Null(Value("Com ATM", "Params/GscComPort"));
+            Assert.Equal("2", M.ModuleValue("Com ATM", "Params/ElleviaComPort"));
+            Assert.Null(M.ModuleValue("Com ATM", "Params/GscComPort"));
         }
 
         [Fact]
         public void BarcodeReader_AddsEachScannerOnceAndTheScannerDefaults()
         {
-            Assert.Equal("9600", Value("Barcode", "Params/Scanner.1.Baud"));
-            Assert.Equal("2", Value("Barcode", "Params/Scanner.Count"));
-            Assert.Equal("true", Value("Barcode", "Params/Scanner.4.IsActive"));
-            Assert.Equal("", Value("Barcode", "Params/Scanner.1.Ser.TerminationChars"));
-            Assert.Equal("13010", Value("Barcode", "Params/TACI.TCPPort"));
-            Assert.Equal("{CR}{LF}", Value("Barcode", "Params/TACI.CommandTerminationChars"));
-            Assert.Equal("true", Value("Barcode", "Params/Options.SendActionAtRegistration"));
+            Assert.Equal("9600", M.ModuleValue("Barcode", "Params/Scanner.1.Baud"));
+            Assert.Equal("2", M.ModuleValue("Barcode", "Params/Scanner.Count"));
+            Assert.Equal("true", M.ModuleValue("Barcode", "Params/Scanner.4.IsActive"));
+            Assert.Equal("", M.ModuleValue("Barcode", "Params/Scanner.1.Ser.TerminationChars"));
+            Assert.Equal("13010", M.ModuleValue("Barcode", "Params/TACI.TCPPort"));
+            Assert.Equal("{CR}{LF}", M.ModuleValue("Barcode", "Params/TACI.CommandTerminationChars"));
+            Assert.Equal("true", M.ModuleValue("Barcode", "Params/Options.SendActionAtRegistration"));
             Assert.Contains("without a description", (string)Note("Barcode", "./Description").Element("Message"));
         }
 
@@ -92,28 +86,28 @@ namespace SetupMigration.Tests
         {
             Assert.EndsWith("changed to a dummy.\nThe VIPCam-Cam2IP-VIPCamSpeedDome-Camera Yard camera could not be transfered to G-Core! Check Settings!",
                 ((string)M.LogEntry("Yard camera").Element("Description")).Replace("\r", ""));
-            Assert.Equal("plugin", Value("Yard camera", "Type"));
-            Assert.Contains("not available", Value("Yard camera", "subtype"));
-            Assert.Equal(("1", "0"), (Value("Yard camera", "category"), Value("Yard camera", "subcategory")));
-            Assert.Equal("10.0.0.7", Value("Yard camera", "Host"));
+            Assert.Equal("plugin", M.ModuleValue("Yard camera", "Type"));
+            Assert.Contains("not available", M.ModuleValue("Yard camera", "subtype"));
+            Assert.Equal(("1", "0"), (M.ModuleValue("Yard camera", "category"), M.ModuleValue("Yard camera", "subcategory")));
+            Assert.Equal("10.0.0.7", M.ModuleValue("Yard camera", "Host"));
         }
 
         [Fact]
         public void TelnetActionCommand_CopiesEachParameterTwiceWithForcedPorts()
         {
-            Assert.Equal(("13007", "4000"), (Value("Telnet commands", "Params/TACI.TCPPort"), Value("Telnet commands", "Params/TACI.GSC.TCPPort")));
-            Assert.Equal(("false", "true"), (Value("Telnet commands", "Params/TACI.UDPEnabled"), Value("Telnet commands", "Params/TACI.GSC.UDPEnabled")));
-            Assert.Equal(("ready", "ready"), (Value("Telnet commands", "Params/TACI.Prompt"), Value("Telnet commands", "Params/TACI.GSC.Prompt")));
-            Assert.Null(Value("Telnet commands", "Params/TCPPort"));
+            Assert.Equal(("13007", "4000"), (M.ModuleValue("Telnet commands", "Params/TACI.TCPPort"), M.ModuleValue("Telnet commands", "Params/TACI.GSC.TCPPort")));
+            Assert.Equal(("false", "true"), (M.ModuleValue("Telnet commands", "Params/TACI.UDPEnabled"), M.ModuleValue("Telnet commands", "Params/TACI.GSC.UDPEnabled")));
+            Assert.Equal(("ready", "ready"), (M.ModuleValue("Telnet commands", "Params/TACI.Prompt"), M.ModuleValue("Telnet commands", "Params/TACI.GSC.Prompt")));
+            Assert.Null(M.ModuleValue("Telnet commands", "Params/TCPPort"));
         }
 
         [Fact]
         public void SMRP_ClearsPasswordsAndAddsServers41To128()
         {
-            Assert.Equal(("srv1", ""), (Value("Remote server", "Params/Server001_Hostname"), Value("Remote server", "Params/Server001_Password")));
-            Assert.Equal(("", ""), (Value("Remote server", "Server041_Alias"), Value("Remote server", "Server128_Username")));
-            Assert.Null(Value("Remote server", "Server040_Alias"));
-            Assert.Null(Value("Remote server", "Server129_Alias"));
+            Assert.Equal(("srv1", ""), (M.ModuleValue("Remote server", "Params/Server001_Hostname"), M.ModuleValue("Remote server", "Params/Server001_Password")));
+            Assert.Equal(("", ""), (M.ModuleValue("Remote server", "Server041_Alias"), M.ModuleValue("Remote server", "Server128_Username")));
+            Assert.Null(M.ModuleValue("Remote server", "Server040_Alias"));
+            Assert.Null(M.ModuleValue("Remote server", "Server129_Alias"));
         }
     }
 }
