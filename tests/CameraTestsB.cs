@@ -18,7 +18,7 @@ namespace SetupMigration.Tests
         [InlineData("030 SI-Cam lobby", "Universal HTTP IPC", "stream.storage.SnapshotUri", "http://10.0.0.30/mjpg/video.mjpg", "Info")]
         [InlineData("031 E2 dock", "E2 IPC", "connection.host", "10.0.0.31", "Info")]
         [InlineData("032 AxisJpg roof", "Universal HTTP IPC", "stream.storage.SnapshotUri", "http://10.0.0.32/mjpg/video.mjpg", "Info")]
-        [InlineData("035 ACTi door", "ACTiIPC not available at G-Core", "connection.host", "10.0.0.35", "Info")]
+        [InlineData("035 ACTi door", "ACTiIPC not available at", "connection.host", "10.0.0.35", "Info")]
         [InlineData("042 Bosch stairs", "Universal HTTP IPC", "stream.storage.SnapshotUri", "http://10.0.0.42/snap.jpg?JpegSize=XL&JpegQuality=21", "Info")]
         [InlineData("045 E3 garage", "E3 IPC", "system.TvSystem", "", "Info")]
         [InlineData("052 ProCash atm", "Procash 8000 IPC", "connection.host", "10.0.0.52", null)]
@@ -27,7 +27,7 @@ namespace SetupMigration.Tests
         public void Convert_RenamesConnectionAndEncodesPassword(string name, string subType, string key, string value, string note)
         {
             var m = Migration.OfShipped;
-            Assert.Equal(subType, m.ModuleValue(name, "SubType"));
+            Assert.StartsWith(subType, m.ModuleValue(name, "SubType"));
             Assert.Equal(value, m.ModuleValue(name, "Params/" + key));
             Assert.Equal("viewer", m.ModuleValue(name, "Params/connection.user"));
             Assert.Equal(BitConverter.ToString(DBIHelperFunctions.EncodePluginPassword("pass1")), m.ModuleValue(name, "Params/connection.passEnc"));

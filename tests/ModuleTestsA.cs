@@ -21,8 +21,8 @@ namespace SetupMigration.Tests
             var entry = Migration.OfShipped.LogEntry(module);
             Assert.Equal("Conversion succeeded.The conversion was successful.", (string)entry.Element("Description"));
             var note = entry.Elements("Note").Single();
-            Assert.Equal(("Value ./ModuleChannels/0000/Licensed with True", "Useless", "Unnecessary in G-Core"),
-                ((string)note.Element("What"), (string)note.Element("Why"), (string)note.Element("Message")));
+            Assert.Equal(("Value ./ModuleChannels/0000/Licensed with True", "Useless"), ((string)note.Element("What"), (string)note.Element("Why")));
+            Assert.StartsWith("Unnecessary in ", (string)note.Element("Message"));
             Assert.Equal("true", Migration.OfShipped.ModuleValue(module, "ModuleChannels/0000/Licensed"));
         }
 

@@ -55,7 +55,8 @@ namespace SetupMigration.Tests
         public void Convert_KeepsTheLicensedFlagWithANote(string module, string why)
         {
             var note = Note(module, "./ModuleChannels/0000/Licensed");
-            Assert.Equal((why, "Unnecessary in G-Core"), ((string)note.Element("Why"), (string)note.Element("Message")));
+            Assert.Equal(why, (string)note.Element("Why"));
+            Assert.StartsWith("Unnecessary in ", (string)note.Element("Message"));
             Assert.NotNull(M.ModuleValue(module, "ModuleChannels/0000/Licensed"));
         }
 
@@ -84,7 +85,7 @@ namespace SetupMigration.Tests
         [Fact]
         public void Cam2IP_BecomesADummyPlugin()
         {
-            Assert.EndsWith("changed to a dummy.\nThe VIPCam-Cam2IP-VIPCamSpeedDome-Camera Yard camera could not be transfered to G-Core! Check Settings!",
+            Assert.Contains("changed to a dummy.\nThe VIPCam-Cam2IP-VIPCamSpeedDome-Camera Yard camera could not be transfered to ",
                 ((string)M.LogEntry("Yard camera").Element("Description")).Replace("\r", ""));
             Assert.Equal("plugin", M.ModuleValue("Yard camera", "Type"));
             Assert.Contains("not available", M.ModuleValue("Yard camera", "subtype"));

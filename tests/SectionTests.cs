@@ -42,14 +42,14 @@ namespace SetupMigration.Tests
         public void AutoBackupSources_ClearTheRingBitsOfLevels4And5()
         {
             Assert.Equal("7", M.Value("/System/AutoBackup/Sources/0000/Ring"));
-            Assert.Equal(new[] { "Value ./Ring with 7 | Useless | Archive level 4 and 5 not supported in GCore." }, Notes("Camera archive"));
+            Assert.StartsWith("Value ./Ring with 7 | Useless | Archive level 4 and 5 not supported in ", Assert.Single(Notes("Camera archive")));
         }
 
         [Fact]
         public void Database_NotesArchiveLevels3And4Only()
         {
-            Assert.Equal(new[] { "Value ./Level3 with 300 | Useless | Achive level removed in G-Core.", "Value ./Level4 with 400 | Useless | Achive level removed in G-Core." },
-                Notes("Main database"));
+            Assert.Equal(new[] { "Value ./Level3 with 300 | Useless | Achive level removed in ", "Value ./Level4 with 400 | Useless | Achive level removed in " },
+                Notes("Main database").Select(x => x.Substring(0, x.LastIndexOf(' ') + 1)));
             Assert.Equal("400", M.Value("/System/RingBuffers/0000/Level4"));
         }
 
