@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using SetupMigration;
 
 namespace SetupMigration.Example
@@ -23,7 +24,7 @@ namespace SetupMigration.Example
             if (result != GscSetupImportResult.Complete)
                 return 1;
             controller.Convert();
-            controller.Save(args[1]);
+            controller.Save(Path.GetFullPath(args[1]));
             Console.WriteLine(controller.ConversionResult.LogXml);
             return 0;
         }
