@@ -179,13 +179,12 @@ namespace SetupMigration.Extensions
                         {
                             var lst = m.Key.Split(new char[] { '/' });
                             int index;
-                            // The channel number is used directly as a position in result, so it
-                            // is taken only when it is below the channel count. With channels 0
-                            // and 1, a key under "0001" goes to result[1].
-                            if (lst.Length > 2 && int.TryParse(lst[2], out index) && result.Count > index)
+                            // The channel's place among the channels counted above picks its
+                            // mapping. With channels 1 and 2, a key under "0002" goes to result[1].
+                            if (lst.Length > 2 && int.TryParse(lst[2], out index) && (index = new List<int>(usedChannels.Keys).IndexOf(index)) >= 0)
                             {
                                 string find = "./modulechannels/" + lst[2] + "/";
-                                int findIndex = m.Key.LastIndexOf(find);
+                                int findIndex = m.Key.LastIndexOf(find, StringComparison.CurrentCultureIgnoreCase);
                                 if (findIndex >= 0)
                                 {
                                     string subFind = find + "params/";

@@ -163,14 +163,12 @@ namespace SetupMigration.Extensions
 						{
 							string[] split = kvp.Key.Split('/');
 							int modulenumber;
-							// The module number indexes resultList directly, so only numbers below
-							// the module count are used; a key whose number is at or above the
-							// count is dropped. Modules are assumed to be numbered from zero
-							// without gaps.
-							if (split.Length > 2 && int.TryParse(split[2], out modulenumber) && resultList.Count > modulenumber)
+							// The module's place among the module numbers found above picks its
+							// entry in resultList, so modules 1 and 2 go to entries 0 and 1.
+							if (split.Length > 2 && int.TryParse(split[2], out modulenumber) && (modulenumber = new List<int>(modulenumbers.Keys).IndexOf(modulenumber)) >= 0)
 							{
 								string pattern = "./modulechannels/" + split[2] + "/";
-								int index = kvp.Key.LastIndexOf(pattern);
+								int index = kvp.Key.LastIndexOf(pattern, StringComparison.CurrentCultureIgnoreCase);
 
 								if (index >= 0)
 								{

@@ -112,13 +112,12 @@ namespace SetupMigration.Extensions
                         {
                             var lKeys = iter.Key.Split('/');
                             int index;
-                            // Channel keys are used as list positions, so only indices below the
-                            // channel count are kept; indices 1 and 2 with two channels keep only
-                            // 1.
-                            if (lKeys.Length > 2 && int.TryParse(lKeys[2], out index) && convertResult.Count > index)
+                            // The channel's place among the channels found above picks its
+                            // mapping, so channels 1 and 2 go to the first and second.
+                            if (lKeys.Length > 2 && int.TryParse(lKeys[2], out index) && (index = new List<int>(channels.Keys).IndexOf(index)) >= 0)
                             {
                                 var prefix = "./modulechannels/" + lKeys[2] + "/";
-                                var preIndex = iter.Key.LastIndexOf(prefix);
+                                var preIndex = iter.Key.LastIndexOf(prefix, StringComparison.CurrentCultureIgnoreCase);
                                 if (preIndex >= 0)
                                 {
                                     var paramPre = prefix + "params/";

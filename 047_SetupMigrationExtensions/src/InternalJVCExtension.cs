@@ -182,15 +182,14 @@ namespace SetupMigration.Extensions
                         {
                             string[] key = kvp.Key.Split('/');
                             int idx = -1;
-                            // resultList.Count > idx means the channel number is used directly as
-                            // a list position, so it only lands where the numbers run from 0
-                            // upward without gaps; others are dropped.
-                            if (key.Length > 2 && Int32.TryParse(key[2], out idx) && resultList.Count > idx)
+                            // The channel's place among the channels collected above picks its
+                            // entry, so channels 1 and 2 go to entries 0 and 1.
+                            if (key.Length > 2 && Int32.TryParse(key[2], out idx) && (idx = new List<int>(modulechannels.Keys).IndexOf(idx)) >= 0)
                             {
                                 // Channel data is rewritten below to sit under channel 0000 of its
                                 // own entry, since each output entry carries exactly one channel.
                                 string prefix = "./modulechannels/" + key[2] + "/";
-                                int prefixidx = kvp.Key.LastIndexOf(prefix);
+                                int prefixidx = kvp.Key.LastIndexOf(prefix, StringComparison.CurrentCultureIgnoreCase);
                                 if (prefixidx >= 0)
                                 {
                                     string paramPrefix = prefix + "params/";

@@ -42,9 +42,9 @@ namespace SetupMigration.Extensions
                 string walkthroughText = string.Empty;
                 try
                 {
+                    // get available channel count of conversion
+                    Dictionary<int, string> lDiffDeviceIds = new Dictionary<int, string>();
                     {
-                        // get available channel count of conversion
-                        Dictionary<int, string> lDiffDeviceIds = new Dictionary<int, string>();
                         foreach (var lItem in Mapping)
                         {
                             if (lItem.Key.ICaseStartsWith("./modulechannels"))
@@ -167,12 +167,11 @@ namespace SetupMigration.Extensions
                             string[] keys = item.Key.Split('/');
                             int outIntID;
                             if (keys.Length > 2 && int.TryParse(keys[2], out outIntID)) {
-                                // The channel number is used as a list index, so a channel is
-                                // stored only when numbers run 0..count-1; with channels 0 and 2
-                                // the count is 2 and channel 2 is dropped.
-                                if (result.Count > outIntID) {
+                                // The channel's place among the channels counted above is its
+                                // list index, so with channels 0 and 2 channel 2 goes to index 1.
+                                if ((outIntID = new List<int>(lDiffDeviceIds.Keys).IndexOf(outIntID)) >= 0) {
                                     string partString = "./modulechannels/" + keys[2] +"/";
-                                    int partStringPos = item.Key.LastIndexOf(partString);
+                                    int partStringPos = item.Key.LastIndexOf(partString, StringComparison.CurrentCultureIgnoreCase);
                                     if (partStringPos >= 0) {
                                         // create for channel listing
                                         string inString = partString + "params/";
