@@ -40,6 +40,12 @@ namespace SetupMigration.Tests
         }
 
         [Fact]
+        public void UniversalHTTP_MapsTheLiveAddress()
+        {
+            Assert.Equal("http://10.0.0.57/live.jpg", Migration.OfShipped.ModuleValue("057 HTTP kiosk", "Params/stream.live.SnapshotURI"));
+        }
+
+        [Fact]
         public void Convert_NumbersSerialsPerTypeAndSubType()
         {
             Assert.Equal(new[] { "Axis IPC 1", "Axis IPC 2" }, new[] { "026 Axis gate", "026 Axis hall" }.Select(x => Migration.OfShipped.ModuleValue(x, "SerialNumber")));

@@ -25,7 +25,7 @@ namespace SetupMigration.Tests
         [Fact]
         public void CopyOnlySections_AreCarriedIntoTheSavedSetup()
         {
-            AssertSaved("/Software/Clients/Quarizo/0000/Host=10.0.0.5", "/Software/Clients/NPR/0000/Host=10.0.0.6",
+            AssertSaved("/Software/Clients/Quarizo/0000/Host=10.0.0.5", "/Software/Clients/NVR/NPR/0000/Host=10.0.0.6",
                 "/System/ServerList/0000/Address=10.0.0.2", "/System/Alarms/0000/Priority=2",
                 "/System/AutoBackup/Destinations/0000/Path=//nas/backup", "/System/AutoBackup/Schedules/0000/Start=120");
         }
@@ -54,11 +54,12 @@ namespace SetupMigration.Tests
         }
 
         [Fact]
-        public void MediaChannels_ClearBit0OfTaskFlagsAndMapTheComSubtypes()
+        public void MediaChannels_ClearBit0OfTaskFlagsAndMapTheComSubtypesOnly()
         {
             // Only Mpeg4CCTV (5) is turned into H264 (6); other transcodings stay.
             AssertSaved("/System/MediaChannels/0000/taskFlags=6", "/System/MediaChannels/0000/Subtype=gngcom",
-                "/System/MediaChannels/0001/Subtype=gngcom-atm", "/System/MediaChannels/0000/TranscodeTo=6", "/System/MediaChannels/0001/TranscodeTo=4");
+                "/System/MediaChannels/0001/Subtype=gngcom-atm",
+                "/System/MediaChannels/0002/Subtype=gscvideo", "/System/MediaChannels/0000/TranscodeTo=6", "/System/MediaChannels/0001/TranscodeTo=4");
         }
 
         [Fact]

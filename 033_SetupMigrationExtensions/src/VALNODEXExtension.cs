@@ -10,9 +10,9 @@ namespace SetupMigration.Extensions
     {
         public void SetRegistration(ISetupMigrationRegistration registration)
         {
-            // Registers the converter under the node path "/Clients/NPR"; a converter takes effect
-            // only for the node path it is registered with here.
-            registration.SetConverter(new ClientsNVRNPRConverter(), @"/Clients/NPR");
+            // Registers the converter under the node path "/Clients/NVR/NPR"; a converter takes
+            // effect only for the node path it is registered with here.
+            registration.SetConverter(new ClientsNVRNPRConverter(), @"/Clients/NVR/NPR");
         }
 
         internal class ClientsNVRNPRConverter : ISetupMigrationSoftwareConverter

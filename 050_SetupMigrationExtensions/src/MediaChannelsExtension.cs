@@ -69,7 +69,10 @@ namespace SetupMigration.Extensions
                             {
                                 newMapping.Add(item.Key, MigrationVariant.Create("gngcom-atm", ElleviaNodeType.ElleviaWideString), new MigrationNote() { NoteType = MigrationNote.Type.Info, Message = "Subtype changed to G-Core subtype" });
                             }
-
+                            else
+                            {
+                                newMapping.Add(item);
+                            }
                         }// entferne Settings-Tag für IAS 
                         else if (item.Key.Contains("IASSettings", StringComparison.CurrentCultureIgnoreCase))
                         {

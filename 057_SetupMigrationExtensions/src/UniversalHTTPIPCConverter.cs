@@ -38,7 +38,7 @@ namespace SetupMigration.Extensions
                     { "connection.Username",                               "connection.user" },
                     { "connection.Password",                               "connection.passEnc" },
                     { "connection.Storage.URI (Also for live if SingleStream)",  "stream.storage.SnapshotUri" },
-                    { "connection.Live.URI (Only used if Dualstream enabled", "stream.live.SnapshotURI" },
+                    { "connection.Live.URI (Only used if Dualstream enabled)", "stream.live.SnapshotURI" },
                 };
             }
 
