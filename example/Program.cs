@@ -24,7 +24,7 @@ namespace SetupMigration.Example
             if (result != GscSetupImportResult.Complete)
                 return 1;
             controller.Convert();
-            controller.Save(Path.GetFullPath(args[1]));
+            controller.Save(args[1]);
             Console.WriteLine(controller.ConversionResult.LogXml);
             return 0;
         }

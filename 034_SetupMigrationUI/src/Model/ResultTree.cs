@@ -79,6 +79,10 @@ namespace SetupMigration.UI.Model {
                         Debugger.Break();
                     }
                     var percentages = result._Parts.Where(x => String.IsNullOrEmpty(x.Percent) == false).ToList();
+                    // Like its parts, a component with no part to count shows no percentage.
+                    if(percentages.Count == 0) {
+                        return String.Empty;
+                    }
                     return ((Double)percentages.Sum(x => FromPercentageString(x.Percent)) / percentages.Count).ToString(@"p2");
                 })();
                 return result;

@@ -39,9 +39,11 @@ namespace SetupMigration.UI.Utilities
         /// </summary>
         /// <param name="work">The work to be done in the background.</param>
         /// <param name="header">The header text.</param>
-        public static void DoWorkWithModal(Action<IProgress<string>> work, string header)
+        /// <returns>False when the work threw; its message has then been shown.</returns>
+        public static bool DoWorkWithModal(Action<IProgress<string>> work, string header)
         {
             var messageBox = new MessageBoxControl();
+            Exception error = null;
             
             var messageWindow = new DialogWindowBase(DialogInfoType.Information)
                 {
@@ -69,10 +71,11 @@ namespace SetupMigration.UI.Utilities
                         });
                     }));
                 };
-                // Closing ends ShowDialog and the caller resumes. Exceptions from the work are not
-                // rethrown; the dialog just closes.
+                // Closing ends ShowDialog and the caller resumes. An exception from the work is
+                // kept, shown and reported below.
                 backgroundWorker.RunWorkerCompleted += (s, workerArgs) =>
                 {
+                    error = workerArgs.Error;
                     messageWindow.Close();
                 };
 
@@ -82,6 +85,9 @@ namespace SetupMigration.UI.Utilities
 
             //Blocking calls
             messageWindow.ShowDialog();
+            if (error != null)
+                ShowModal(header, error.Message);
+            return error == null;
         }
   }
 }

@@ -9,9 +9,9 @@ namespace SetupMigration.UI.Validators
     {
         public override ValidationResult Validate(object value, CultureInfo cultureInfo)
         {
-            // Null counts as empty, and quotes are trimmed as in the view model so the same input
-            // passes both.
-            var s = (value == null ? "" : value.ToString()).Trim().Trim('"');
+            // Null counts as empty, and quotes are trimmed and variables expanded as in the view
+            // model so the same input passes both.
+            var s = Environment.ExpandEnvironmentVariables((value == null ? "" : value.ToString()).Trim().Trim('"'));
             if (String.IsNullOrEmpty(s))
             {
                 return new ValidationResult(false, "Must give a path");                

@@ -211,14 +211,15 @@ namespace SetupMigration.UI.ViewModel
                     break;
                 case GscSetupImportResult.Complete:
                     // Conversion runs only after a complete load; every other result just shows
-                    // its error dialog.
-                    DialogHelper.DoWorkWithModal(
+                    // its error dialog. A conversion that threw shows no result.
+                    if (!DialogHelper.DoWorkWithModal(
                         progress =>
                         {
                             progress.Report("Converting setup...");
                             _MigrationController.Convert();
                         },
-                        ElleviaStringTable.GetResourceString("str_Gerneral_Information"));
+                        ElleviaStringTable.GetResourceString("str_Gerneral_Information")))
+                        break;
 
                     ResultData = ResultTree.Parse(_MigrationController.IntermediatedConversionDataList);
                     NotifyPropertyChanged(GetPropertyName(() => ResultData));

@@ -20,16 +20,20 @@ namespace SetupMigration
         private GscSetupData _GscSetupData;
         private ElleviaSetupData _ElleviaSetupData;
         private Thread _InitializationThread;
+        private static readonly object _ExtensionsLock = new object();
         public List<IntermediateSetupComponent> IntermediatedConversionDataList { get; private set; }
         public GscSetupConversionResult ConversionResult { get; private set; }
 
         private static void DoInitialization()
         {
             // _Extensions is static and built once per process, so later Initialize calls reuse
-            // the converters already loaded.
-            if (_Extensions == null)
+            // the converters already loaded; a second thread waits for the first to build them.
+            lock (_ExtensionsLock)
             {
-                _Extensions = new ExtensionHandler();
+                if (_Extensions == null)
+                {
+                    _Extensions = new ExtensionHandler();
+                }
             }
         }
 
@@ -480,7 +484,7 @@ namespace SetupMigration
                 // Bytes are shown as hex pairs separated by dashes, such as "0A-FF".
                 case ElleviaNodeType.ElleviaBytes: { return Value.BytesValue != null ? BitConverter.ToString(Value.BytesValue) : ""; }
                 case ElleviaNodeType.ElleviaGenerator: { return Convert.ToString(Value.GeneratorValue); }
-                case ElleviaNodeType.ElleviaWords: { return Value.WordsValue != null ? Convert.ToString(Value.WordsValue) : ""; }
+                case ElleviaNodeType.ElleviaWords: { return Value.WordsValue != null ? string.Join(" ", Value.WordsValue) : ""; }
                 // All four link kinds store their value as link text and return it unchanged.
                 case ElleviaNodeType.ElleviaLinkGliStrictIntegrity:
                 case ElleviaNodeType.ElleviaLinkGliSetLinkNull:

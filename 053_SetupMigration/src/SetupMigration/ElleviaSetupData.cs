@@ -44,8 +44,8 @@ namespace SetupMigration
                     var tempConstNodeName = childElement.XPathSelectElement("Value[Name='Temp.ConstNodeName']");
                     if (childElement.Attribute("Name") != null)
                         subNode = regNode.CreateSubNode(childElement.Attribute("Name").Value, nodeId);
-                    else if (tempConstNodeName != null)
-                        subNode = regNode.CreateSubNodeAutoName(tempConstNodeName.Nodes().OfType<XText>().FirstOrDefault().Value);
+                    else if (tempConstNodeName != null && tempConstNodeName.Nodes().OfType<XText>().Any())
+                        subNode = regNode.CreateSubNodeAutoName(tempConstNodeName.Nodes().OfType<XText>().First().Value);
                     else
                         subNode = regNode.CreateSubNodeAutoName(nodeId);
 
@@ -259,7 +259,7 @@ namespace SetupMigration
         internal bool Save(string filePath, bool asXSet = false)
         {
             string directory = Path.GetDirectoryName(filePath);
-            if (!Directory.Exists(directory))
+            if (!string.IsNullOrEmpty(directory) && !Directory.Exists(directory))
                 Directory.CreateDirectory(directory);
             _ElleviaRegistry.SaveFile(filePath, asXSet ? ElleviaRegistrySetupType.GscRegistryXSetup : ElleviaRegistrySetupType.GscRegistrySetup);
             return true;

@@ -30,7 +30,6 @@ namespace SetupMigration {
 
             Load();
 
-            // If loading failed, Extensions may be null and this call throws.
             Extensions.ToList().ForEach(c => { c.SetRegistration(this); });
         }
 
@@ -73,15 +72,17 @@ namespace SetupMigration {
 
                 batch.AddPart(this);
                 try {
-                    // Composition errors are swallowed, leaving Extensions unset.
                     container.Compose(batch);
                 }
                 catch (Exception) {
                     if (Debugger.IsAttached) { Debugger.Break(); }
+                    throw;
                 }
             }
             catch (Exception) {
+                // The error, such as an empty module list, reaches the caller.
                 if (Debugger.IsAttached) { Debugger.Break(); }
+                throw;
             }
         }
 

@@ -22,6 +22,7 @@ namespace SetupMigration
 
             // now get the match action
             ElleviaAction resultAction = null;
+            char* buffer = null;
             try
             {
                 IntPtr gscMatchAction = GscActionsDLL.GscAct_CreateFromTextBufferW(gscMatchActionString, (uint)gscMatchActionString.Length,
@@ -35,7 +36,7 @@ namespace SetupMigration
                     if (GscActionsDLL.GscMatchAct_CreateActionFromTemplate(gscMatchAction, IntPtr.Zero, out action) && action != IntPtr.Zero)
                     {
                         var buffSize = 2048u;
-                        var buffer = (char*)Unmanaged.NewAndInit<char>(buffSize);
+                        buffer = (char*)Unmanaged.NewAndInit<char>(buffSize);
                         // write the action to a buffer 
                         
                         uint charsWritten = 0;
@@ -48,7 +49,7 @@ namespace SetupMigration
                         {
                             // convert gsc action string to ellevia action string
                             string tmp;
-                            if (ElleviaActionsDLL.GCore_Action_ConvertGscActionTextToElleviaActionText(Marshal.PtrToStringAnsi(new IntPtr(buffer), (int)charsWritten),
+                            if (ElleviaActionsDLL.GCore_Action_ConvertGscActionTextToElleviaActionText(Marshal.PtrToStringUTF8(new IntPtr(buffer), (int)charsWritten),
                                                                                                out tmp) && !string.IsNullOrEmpty(tmp))
                             {
                                 resultAction = ElleviaAction.Create(tmp);
@@ -58,7 +59,6 @@ namespace SetupMigration
                                 note = new MigrationNote() { NoteType = MigrationNote.Type.Failed, Message = "Action doesn't exist anymore." };
                             }
                         }
-                        Unmanaged.Free(buffer);
                     }
                 }
             }
@@ -66,6 +66,11 @@ namespace SetupMigration
             {
                 note = new MigrationNote { NoteType = MigrationNote.Type.Failed, Message = ex.Message };
                 Trace.WriteLine(ex);
+            }
+            finally
+            {
+                // The buffer is given back whether or not the conversion threw.
+                Unmanaged.Free(buffer);
             }
 
             if (resultAction != null)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Security;
 using System.Xml.Linq;
 using System.Xml.XPath;
 
@@ -57,13 +58,12 @@ namespace SetupMigration
 
                 foreach (string pathElement in splitArrWp)
                 {
-                    // A path segment holding a single quote breaks the XPath literal and throws;
-                    // segments are reused when they already exist, so shared prefixes form a
+                    // Segments are reused when they already exist, so shared prefixes form a
                     // single branch.
-                    if (lastXmlElement.XPathSelectElement(string.Format("Node[@Name='{0}']", pathElement)) == null)
-                        lastXmlElement.Add(XElement.Parse(string.Format(_XmlNodeFormat, pathElement)));
+                    if (SubNode(lastXmlElement, pathElement) == null)
+                        lastXmlElement.Add(XElement.Parse(string.Format(_XmlNodeFormat, SecurityElement.Escape(pathElement))));
 
-                    lastXmlElement = lastXmlElement.XPathSelectElement(string.Format("Node[@Name='{0}']", pathElement));
+                    lastXmlElement = SubNode(lastXmlElement, pathElement);
                 }
             }
 
@@ -97,6 +97,15 @@ namespace SetupMigration
         }
 
         /// <summary>
+        /// The first Node child of element with this name, or null. The name is compared as text,
+        /// so quotes and ampersands in it need no escaping.
+        /// </summary>
+        static XElement SubNode(XElement element, string name)
+        {
+            return element.Elements("Node").FirstOrDefault(x => (string)x.Attribute("Name") == name);
+        }
+
+        /// <summary>
         /// Appends each mapping under wElement, either as a new unnamed Node per mapping or
         /// straight into wElement. Returns false on any exception and then may leave a partly added
         /// subtree behind.
@@ -127,24 +136,24 @@ namespace SetupMigration
                             element.Key.Trim('.', '/').Split('/').Select(s => s));
 
                         subSubElement = subElement;
+                        int depth = 0;
                         foreach (string pe in pathElements)
                         {
                             XElement subPathElement;
-                            // Compares by value, so a segment equal to the last one, such as
-                            // "a/x/a", is treated as the leaf at both places and gets a Value
-                            // element early.
-                            if (pathElements.Last().Equals(pe) && element.Value.Variant != null)
+                            // Only the last segment is the leaf, so in "a/x/a" the first "a" is
+                            // a Node and the last one the Value.
+                            if (++depth == pathElements.Count && element.Value.Variant != null)
                             {
                                 // The value text is parsed as XML, so markup in it becomes child
                                 // elements; when parsing fails the text is wrapped in CDATA. A
                                 // value that itself contains "]]>" still fails and aborts the
                                 // whole append.
                                 try { subPathElement = XElement.Parse(
-                                    string.Format(_XmlValueFormat, pe, element.Value.Variant.ValueType, element.Value.Variant.AsString())); }
+                                    string.Format(_XmlValueFormat, SecurityElement.Escape(pe), element.Value.Variant.ValueType, element.Value.Variant.AsString())); }
                                 catch (Exception)
                                 {
                                     subPathElement = XElement.Parse(
-                                        string.Format(_XmlValueFormat, pe, element.Value.Variant.ValueType,
+                                        string.Format(_XmlValueFormat, SecurityElement.Escape(pe), element.Value.Variant.ValueType,
                                                       string.Format("<![CDATA[{0}]]>",
                                                                     element.Value.Variant.AsString()))); // insert as cdata node
                                 }
@@ -152,11 +161,10 @@ namespace SetupMigration
                             }
                             else
                             {
-                                subPathElement =
-                                    subSubElement.XPathSelectElement(string.Format("Node[@Name='{0}']", pe));
+                                subPathElement = SubNode(subSubElement, pe);
                                 if (subPathElement == null)
                                 {
-                                    subPathElement = XElement.Parse(string.Format(_XmlNodeFormat, pe));
+                                    subPathElement = XElement.Parse(string.Format(_XmlNodeFormat, SecurityElement.Escape(pe)));
                                     subSubElement.Add(subPathElement);
                                 }
                             }
@@ -213,7 +221,7 @@ namespace SetupMigration
             // level yields null, which makes the next step throw.
             findSingleSubNode = (xmlElement, xmlNodePath) =>
             {
-                XElement xpathResult = xmlElement.XPathSelectElement(string.Format("Node[@Name='{0}']", xmlNodePath.Dequeue()));
+                XElement xpathResult = SubNode(xmlElement, xmlNodePath.Dequeue());
                 return (xmlNodePath.Count > 0) ? findSingleSubNode(xpathResult, xmlNodePath) : xpathResult;
             };
 
@@ -233,9 +241,14 @@ namespace SetupMigration
                         List<MigrationMapping> mappings = 
                             conversionSucceeded ? part.OutputMappings : new List<MigrationMapping>() { new MigrationMapping(part.InputMappings) };
                         // The target is found by the component's working path, which exists in
-                        // both documents because the constructor built every path first.
-                        if (!AppendXML(findSingleSubNode(conversionSucceeded ? SucceedXml.Root : FailedXml.Root, new Queue<string>(component.WorkingPath.Trim('/').Split('/'))), mappings, createNewNode: true) && System.Diagnostics.Debugger.IsAttached)
-                            System.Diagnostics.Debugger.Break();
+                        // both documents because the constructor built every path first. A part
+                        // whose values could not all be written is logged as failed.
+                        if (!AppendXML(findSingleSubNode(conversionSucceeded ? SucceedXml.Root : FailedXml.Root, new Queue<string>(component.WorkingPath.Trim('/').Split('/'))), mappings, createNewNode: true))
+                        {
+                            conversionSucceeded = false;
+                            if (System.Diagnostics.Debugger.IsAttached)
+                                System.Diagnostics.Debugger.Break();
+                        }
 
                         bool noteAvailable = conversionSucceeded &&
                                              part.OutputMappings.Any(
@@ -300,10 +313,13 @@ namespace SetupMigration
 
                         LogXml.Root.Add(logEntry);
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
-                        // Any failure in a part is swallowed so the remaining parts and components
-                        // are still processed; that part may then have no log entry.
+                        // A failure in a part is logged with its message, and the remaining parts
+                        // and components are still processed.
+                        LogXml.Root.Add(new XElement("LogEntry",
+                                            new XElement(name: "Description", content: "Conversion failed!" + System.Environment.NewLine + ex.Message),
+                                            new XElement(name: "Path", content: component.WorkingPath)));
                         if (System.Diagnostics.Debugger.IsAttached)
                             System.Diagnostics.Debugger.Break();
                     }

@@ -83,13 +83,13 @@ namespace SetupMigration
                 case ElleviaNodeType.Int64Vt:
                     return Convert.ToString(v.Value.Int64Value);
                 case ElleviaNodeType.RawBytesVt:
-                    return Convert.ToString(v.Value.BytesValue);
+                    return v.Value.BytesValue == null ? string.Empty : BitConverter.ToString(v.Value.BytesValue);
                 case ElleviaNodeType.StringVt:
                     return v.Value.StringValue;
                 case ElleviaNodeType.WideStringVt:
                     return v.Value.WideStringValue;
                 case ElleviaNodeType.WordsVt:
-                    return Convert.ToString(v.Value.WordsValue);
+                    return v.Value.WordsValue == null ? string.Empty : string.Join(" ", v.Value.WordsValue);
             }
             return string.Empty;
         }
