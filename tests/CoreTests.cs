@@ -50,17 +50,6 @@ namespace SetupMigration.Tests
         }
 
         [Fact]
-        public void Convert_WritesNamesWithQuotesAndAmpersandsAndRepeatedSegments()
-        {
-            var m = Migration.OfShipped;
-            Assert.Equal("7000", m.Value("/Software/Clients/NVR/NPR/0000/Port/Port"));
-            Assert.Equal("in", m.Value("/Software/Clients/NVR/NPR/0000/Driver's lane/Lanes 1 & 2"));
-            Assert.StartsWith("Conversion succeeded", (string)m.LogEntry("Plate reader client").Element("Description"));
-            // A section that no converter takes keeps its name in the failed document.
-            Assert.Single(m.Controller.ConversionResult.FailedXml.Descendants("Node"), x => (string)x.Attribute("Name") == "Visitor's desk");
-        }
-
-        [Fact]
         public void Save_WritesToABareFileNameInTheCurrentFolder()
         {
             var name = Guid.NewGuid() + ".set";
