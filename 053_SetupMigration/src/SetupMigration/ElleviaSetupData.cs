@@ -159,11 +159,11 @@ namespace SetupMigration
             internal readonly string ValueName;
             internal readonly string ValueGuid;
         }
-        static void FindLinkMarkersRecusive(ElleviaRegNode curNode, ref List<RegLinkMarker> foundNodes)
+        static void FindLinkMarkersRecursive(ElleviaRegNode curNode, ref List<RegLinkMarker> foundNodes)
         {
             for (var i = 0; i < curNode.SubNodeCount; i++)
             {
-                FindLinkMarkersRecusive(curNode.SubNodeByIndex(i), ref foundNodes);
+                FindLinkMarkersRecursive(curNode.SubNodeByIndex(i), ref foundNodes);
             }
             for (var i = 0; i < curNode.ValueCount; i++)
             {
@@ -188,12 +188,12 @@ namespace SetupMigration
         {
             WriteToElleviaRegistry(convResult.SucceedXml.Root, _ElleviaRegistry.FindNode(@"/"));
             List<RegLinkMarker> linkMarkers = new List<RegLinkMarker>();
-            FindLinkMarkersRecusive(_ElleviaRegistry.FindNode("/"), ref linkMarkers);
+            FindLinkMarkersRecursive(_ElleviaRegistry.FindNode("/"), ref linkMarkers);
 
             var validLinkMarkers = linkMarkers
                 .GroupBy(x => x.ValueGuid)
                 .Where(g => g.Count() > 1)
-                .Select(g => g).ToList();
+                .ToList();
             var unhandledMarkers = linkMarkers
                 .Where(x => validLinkMarkers.Count(a => a.Key == x.ValueGuid) == 0)
                 .ToList();
@@ -203,7 +203,7 @@ namespace SetupMigration
             {
                 try
                 {
-                    var groupLink = g.FirstOrDefault(x => (x.ValueName).IsLike("Temp.Assigned.*.ElleviaLinkGli*", false));
+                    var groupLink = g.FirstOrDefault(x => x.ValueName.IsLike("Temp.Assigned.*.ElleviaLinkGli*", false));
                     var targetMarker = g.FirstOrDefault(x => !x.ValueName.IsLike("Temp.Assigned.*.ElleviaLinkGli*", false));
                     //link must contian the destination node!
                     if (targetMarker == null || groupLink == null)

@@ -13,8 +13,8 @@ namespace SetupMigration
         {
             elleviaActionString = string.Empty;
             note = null;
-            Boolean check = gscMatchActionString.StartsWith("@");
-            var actionTemplate = ElleviaAction.Create(check ? gscMatchActionString.TrimStart(new char[] { '@' ,' ' }) : gscMatchActionString);
+            Boolean hasMatchPrefix = gscMatchActionString.StartsWith("@");
+            var actionTemplate = ElleviaAction.Create(hasMatchPrefix ? gscMatchActionString.TrimStart(new char[] { '@' ,' ' }) : gscMatchActionString);
             if (actionTemplate.Parameters["Comment"].Exists()) {
                 note = new MigrationNote() { NoteType = MigrationNote.Type.Info, Message = string.Format("Parameter Comment ({0}) removed from action string.", actionTemplate.Parameters["Comment"].AsString()) };
                 actionTemplate.Parameters["Comment"].Erase();
@@ -48,11 +48,11 @@ namespace SetupMigration
                                                                      out charsWritten))
                         {
                             // convert gsc action string to ellevia action string
-                            string tmp;
+                            string elleviaActionText;
                             if (ElleviaActionsDLL.GCore_Action_ConvertGscActionTextToElleviaActionText(Marshal.PtrToStringUTF8(new IntPtr(buffer), (int)charsWritten),
-                                                                                               out tmp) && !string.IsNullOrEmpty(tmp))
+                                                                                               out elleviaActionText) && !string.IsNullOrEmpty(elleviaActionText))
                             {
-                                resultAction = ElleviaAction.Create(tmp);
+                                resultAction = ElleviaAction.Create(elleviaActionText);
                             }
                             else
                             {

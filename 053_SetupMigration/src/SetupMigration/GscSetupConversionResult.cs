@@ -113,7 +113,7 @@ namespace SetupMigration
         private bool AppendXML(XElement wElement, IEnumerable<MigrationMapping> mappings, bool createNewNode = true)
         {
             // identifies if the name is a value name of a list element (0000 ... 9999)
-            Func<string, bool> hList = str => System.Text.RegularExpressions.Regex.IsMatch(str, "[0-9]{4}") && (str.Length == 4);
+            Func<string, bool> isListIndex = str => System.Text.RegularExpressions.Regex.IsMatch(str, "[0-9]{4}") && (str.Length == 4);
 
             try
             {
@@ -133,7 +133,7 @@ namespace SetupMigration
                         KeyValuePair<string, MigrationVariantHolder> element = mapping.ElementAt(index: ci);
 
                         List<string> pathElements = new List<string>(
-                            element.Key.Trim('.', '/').Split('/').Select(s => s));
+                            element.Key.Trim('.', '/').Split('/'));
 
                         subSubElement = subElement;
                         int depth = 0;
@@ -170,7 +170,7 @@ namespace SetupMigration
                             }
 
                             // check if the current name is a value name of a list element (0000 ... 9999)
-                            if (hList(pe))
+                            if (isListIndex(pe))
                             {
                                 XAttribute nameAttribute = subPathElement.Attribute("Name");
                                 // Four-digit list indices are collected so their Name attributes
@@ -199,9 +199,9 @@ namespace SetupMigration
 
                 return true;
             }
-            catch (Exception xPtn)
+            catch (Exception ex)
             {
-                System.Diagnostics.Trace.Write(xPtn.Message);
+                System.Diagnostics.Trace.Write(ex.Message);
                 if (System.Diagnostics.Debugger.IsAttached)
                     System.Diagnostics.Debugger.Break();
             }

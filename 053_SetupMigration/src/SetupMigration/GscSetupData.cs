@@ -76,16 +76,16 @@ namespace SetupMigration {
             // Each step is wrapped so its failure comes out as a plain Exception holding the step
             // message plus the inner message; the inner exception object and its stack are
             // dropped.
-            var doSomething = new Action<Action, String>((act, str) => {
+            var runStep = new Action<Action, String>((act, str) => {
                 try { act(); } catch (Exception ex) { throw new Exception(str + Environment.NewLine + "(" + ex.Message + ")"); }
             });
 
             // Order matters: link and const marking must be written before the structure is
             // counted, so the temporary values are included in the value counts.
-            doSomething(() => { PrepareRegistryLinkNodes(_GscRegistry, _GscRegistryRoot); }, "Failed while preparing registry link nodes.");
-            doSomething(() => { PrepareRegistryConstNodes(_GscRegistry, _GscRegistryRoot); }, "Failed while preparing registry const nodes.");
-            doSomething(AnalyzeRegistryStructure, "Failed while analysing registry structure.");
-            doSomething(PrepareConversionData, "Failed while preparing conversion data.");
+            runStep(() => { PrepareRegistryLinkNodes(_GscRegistry, _GscRegistryRoot); }, "Failed while preparing registry link nodes.");
+            runStep(() => { PrepareRegistryConstNodes(_GscRegistry, _GscRegistryRoot); }, "Failed while preparing registry const nodes.");
+            runStep(AnalyzeRegistryStructure, "Failed while analysing registry structure.");
+            runStep(PrepareConversionData, "Failed while preparing conversion data.");
         }
 
         /// <summary>
@@ -242,25 +242,23 @@ namespace SetupMigration {
         }
 
         internal static Boolean GetHardwareConverterKeys(
-            Dictionary<String, MigrationVariant> regMap, out String key1, out String key2
+            Dictionary<String, MigrationVariant> regMap, out String typeKey, out String subTypeKey
         ) {
             // Returns true only when both a type key and a subtype key are found, matched by
             // case-insensitive substring; the first match in the map's order wins.
-            key1 = regMap.FirstOrDefault(x => x.Key.Contains("./type", StringComparison.CurrentCultureIgnoreCase)).Key != null
+            typeKey = regMap.FirstOrDefault(x => x.Key.Contains("./type", StringComparison.CurrentCultureIgnoreCase)).Key != null
                 ? // yes
                 regMap.FirstOrDefault(x => x.Key.Contains("./type", StringComparison.CurrentCultureIgnoreCase)).Value.AsString()
                 : // no
                 null;
 
-            key2 = regMap.FirstOrDefault(x => x.Key.Contains("./subtype", StringComparison.CurrentCultureIgnoreCase)).Key != null
+            subTypeKey = regMap.FirstOrDefault(x => x.Key.Contains("./subtype", StringComparison.CurrentCultureIgnoreCase)).Key != null
                 ? // yes
                 regMap.FirstOrDefault(x => x.Key.Contains("./subtype", StringComparison.CurrentCultureIgnoreCase)).Value.AsString()
                 : // no
                 null;
 
-            var check = key1 != null && key2 != null;
-
-            return check;
+            return typeKey != null && subTypeKey != null;
         }
     }
 }

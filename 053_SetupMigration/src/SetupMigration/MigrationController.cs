@@ -99,7 +99,7 @@ namespace SetupMigration
                 root = end > 0 ? root.Substring(0, end) : root;
                 return root;
             };
-            // Get the correct variant provider for a certain gngnode and a dictionary with its content  -> null on failure
+            // Get the correct variant provider for a certain node and a dictionary with its content  -> null on failure
             Func<ElleviaRegNode, Dictionary<string, MigrationVariant>, ISetupMigrationConverter> getConverterForNode = (node, content) =>
             {
                 ISetupMigrationConverter ret = null;
@@ -113,22 +113,22 @@ namespace SetupMigration
                         Type type = _GscSetupData.CurrentKnownRoots[root];
                         if (type == typeof(ISetupMigrationHardwareConverter))
                         {
-                            string mapK1, mapK2;
+                            string typeKey, subTypeKey;
                             // Hardware converters are found with two keys read from the node
                             // content: the first must match exactly, the second is matched by
                             // IsLike ignoring case, and the first match wins.
-                            if (!GscSetupData.GetHardwareConverterKeys(content, out mapK1, out mapK2))
+                            if (!GscSetupData.GetHardwareConverterKeys(content, out typeKey, out subTypeKey))
                             {
                                 return null;
                             }
-                            if (!_Extensions.HardwareConverters.Any(x => x.Key.Equals(mapK1)))
+                            if (!_Extensions.HardwareConverters.Any(x => x.Key.Equals(typeKey)))
                             {
                                 return null;
                             }
-                            Dictionary<string, ISetupMigrationHardwareConverter> converters = _Extensions.HardwareConverters.First(x => x.Key.Equals(mapK1)).Value;
-                            if (converters.Any(x => StringEx.IsLike(mapK2, x.Key, StringComparer.CurrentCultureIgnoreCase)))
+                            Dictionary<string, ISetupMigrationHardwareConverter> converters = _Extensions.HardwareConverters.First(x => x.Key.Equals(typeKey)).Value;
+                            if (converters.Any(x => StringEx.IsLike(subTypeKey, x.Key, StringComparer.CurrentCultureIgnoreCase)))
                             {
-                                ret = converters.First(x => StringEx.IsLike(mapK2, x.Key, StringComparer.CurrentCultureIgnoreCase)).Value;
+                                ret = converters.First(x => StringEx.IsLike(subTypeKey, x.Key, StringComparer.CurrentCultureIgnoreCase)).Value;
                             }
                         }
                         else if (type == typeof(ISetupMigrationSoftwareConverter))
@@ -230,8 +230,7 @@ namespace SetupMigration
                 }
             }
             // Each working path is listed once even when several components share it.
-            IEnumerable<string> tmpWorkPath = IntermediatedConversionDataList.DistinctBy(x => x.WorkingPath).Select(x => x.WorkingPath);
-            ConversionResult = new GscSetupConversionResult("ServerSetup", tmpWorkPath, IntermediatedConversionDataList);
+            ConversionResult = new GscSetupConversionResult("ServerSetup", IntermediatedConversionDataList.DistinctBy(x => x.WorkingPath).Select(x => x.WorkingPath), IntermediatedConversionDataList);
             _ElleviaSetupData = new ElleviaSetupData(ElleviaRegistrySetupType.ElleviaRegistryMagicNo, ElleviaRegistrySetupType.GscRegistrySetup, ConversionResult);
         }
 
@@ -474,11 +473,9 @@ namespace SetupMigration
                 case ElleviaNodeType.ElleviaWideString: { return this.Value.WideStringValue != null ? this.Value.WideStringValue : ""; }
                 case ElleviaNodeType.ElleviaString: { return this.Value.StringValue != null ? this.Value.StringValue : ""; }
                 case ElleviaNodeType.ElleviaFileTime: {
-                        String s = Convert.ToString(Value.FileTimeValue, CultureInfo.CurrentCulture);
                         return Convert.ToString(Value.FileTimeValue, CultureInfo.CurrentCulture);
                     }
                 case ElleviaNodeType.ElleviaDateTime: {
-                        String s = Convert.ToString(Value.GLibDateTimeValue);
                         return Convert.ToString(Value.GLibDateTimeValue);
                     }
                 // Bytes are shown as hex pairs separated by dashes, such as "0A-FF".
