@@ -23,8 +23,8 @@ namespace SetupMigration.Extensions
 				{
 
 					// copy all
-					foreach (KeyValuePair<string, MigrationVariant> q in Mapping)
-						lResult.Add(q);
+					foreach (KeyValuePair<string, MigrationVariant> entry in Mapping)
+						lResult.Add(entry);
 				}
 				catch (Exception)
 				{
@@ -50,8 +50,8 @@ namespace SetupMigration.Extensions
 				try
 				{
 					// copy all 
-					foreach (KeyValuePair<string, MigrationVariant> q in Mapping)
-						lResult.Add(q);
+					foreach (KeyValuePair<string, MigrationVariant> entry in Mapping)
+						lResult.Add(entry);
 				}
 				catch (Exception)
 				{
