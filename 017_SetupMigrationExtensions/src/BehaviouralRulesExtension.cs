@@ -23,17 +23,17 @@ namespace SetupMigration.Extensions
                 MigrationMapping newmapping = new MigrationMapping();
                 try
                 {
-                    Queue<KeyValuePair<string, MigrationVariant>> o = new Queue<KeyValuePair<string, MigrationVariant>>(Mapping);
-                    while (o.Count > 0)
+                    Queue<KeyValuePair<string, MigrationVariant>> entries = new Queue<KeyValuePair<string, MigrationVariant>>(Mapping);
+                    while (entries.Count > 0)
                     {
-                        KeyValuePair<string, MigrationVariant> p = o.Dequeue();
+                        KeyValuePair<string, MigrationVariant> entry = entries.Dequeue();
                         // Only Value entries under Reactions or Trigger hold match-action strings;
                         // keys are compared case-insensitively with the current culture, and every
                         // other entry is passed through unchanged.
-                        if (p.Key.IsLike("./Reactions/*/Value", StringComparer.CurrentCultureIgnoreCase) ||
-                                p.Key.IsLike("./Trigger/*/Value", StringComparer.CurrentCultureIgnoreCase))
+                        if (entry.Key.IsLike("./Reactions/*/Value", StringComparer.CurrentCultureIgnoreCase) ||
+                                entry.Key.IsLike("./Trigger/*/Value", StringComparer.CurrentCultureIgnoreCase))
                         {
-                            string str = p.Value.AsString();
+                            string str = entry.Value.AsString();
                             string candidate = string.Empty;
                             MigrationNote notes = null;
                             // The return value is not checked: a null note is taken to mean the
@@ -43,21 +43,21 @@ namespace SetupMigration.Extensions
                                                                         out candidate, out notes);
                             if (notes != null)
                             {
-                                newmapping.Add(p.Key,
+                                newmapping.Add(entry.Key,
                                                 MigrationVariant.Create(
                                                         notes.NoteType == MigrationNote.Type.Failed ? str : candidate,
-                                                        p.Value.ValueType),
+                                                        entry.Value.ValueType),
                                         notes);
                             }
                             else
                             {
-                                newmapping.Add(p.Key,
-                                                MigrationVariant.Create(candidate, p.Value.ValueType));
+                                newmapping.Add(entry.Key,
+                                                MigrationVariant.Create(candidate, entry.Value.ValueType));
                             }
                             continue;
                         }
 
-                        newmapping.Add(p);
+                        newmapping.Add(entry);
                     }
 
                 }
