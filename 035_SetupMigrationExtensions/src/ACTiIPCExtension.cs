@@ -101,8 +101,8 @@ namespace SetupMigration.Extensions
                                 // instead of passing through with its original value type.
                                 if (gscElleviaParamMap[paramName] == "connection.passEnc")
                                 {
-                                    byte[] encuser = DBIHelperFunctions.EncodePluginPassword(cur.Value.AsString());
-                                    ret.Add(@"./Params/" + gscElleviaParamMap[paramName], MigrationVariant.Create(encuser, ElleviaNodeType.ElleviaBytes));
+                                    byte[] encPassword = DBIHelperFunctions.EncodePluginPassword(cur.Value.AsString());
+                                    ret.Add(@"./Params/" + gscElleviaParamMap[paramName], MigrationVariant.Create(encPassword, ElleviaNodeType.ElleviaBytes));
                                 }
                                 else
                                 {
