@@ -103,27 +103,27 @@ namespace SetupMigration.Extensions
               // Keeps only the text after the last slash, e.g.
               // "./params/connection/connection.port" gives "connection.port"; a key with no slash
               // is kept whole.
-              var s = entry.Key.Substring(entry.Key.LastIndexOf('/') + 1);
+              var paramName = entry.Key.Substring(entry.Key.LastIndexOf('/') + 1);
 
-              if (gscElleviaParamMap.ContainsKey(s))
+              if (gscElleviaParamMap.ContainsKey(paramName))
               {
                 // The password is the one parameter that is not copied as is: it is encoded and
                 // stored as binary under the renamed key.
-                if (gscElleviaParamMap[s] == "connection.passEnc")
+                if (gscElleviaParamMap[paramName] == "connection.passEnc")
                 {
                   var encPass = DBIHelperFunctions.EncodePluginPassword(entry.Value.AsString());
-                  result.Add("./Params/" + gscElleviaParamMap[s], MigrationVariant.Create(encPass, ElleviaNodeType.ElleviaBytes));
+                  result.Add("./Params/" + gscElleviaParamMap[paramName], MigrationVariant.Create(encPass, ElleviaNodeType.ElleviaBytes));
                 }
                 else
                 {
-                  result.Add("./Params/" + gscElleviaParamMap[s], entry.Value);
+                  result.Add("./Params/" + gscElleviaParamMap[paramName], entry.Value);
                 }
               }
               else
               {
                 // Unknown parameters are kept under a "__gsc__" prefix with an informational note
                 // rather than dropped, e.g. "foo" becomes "./Params/__gsc__foo".
-                result.Add("./Params/__gsc__" + s, entry.Value, new MigrationNote() { NoteType = MigrationNote.Type.Info });
+                result.Add("./Params/__gsc__" + paramName, entry.Value, new MigrationNote() { NoteType = MigrationNote.Type.Info });
               }
             }
           }
