@@ -121,7 +121,7 @@ namespace SetupMigration.Extensions
                     throw;
                 }
 
-                return new ExtConversionResult(loResultMap, default(ExtConversionWalkthrough), "");
+                return new ExtConversionResult(loResultMap, ExtConversionWalkthrough.Conversion, "");
             }
         }
     }
