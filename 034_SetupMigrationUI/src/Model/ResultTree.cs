@@ -83,7 +83,7 @@ namespace SetupMigration.UI.Model {
                     if(percentages.Count == 0) {
                         return String.Empty;
                     }
-                    return ((Double)percentages.Sum(x => FromPercentageString(x.Percent)) / percentages.Count).ToString(@"p2");
+                    return (percentages.Sum(x => FromPercentageString(x.Percent)) / percentages.Count).ToString(@"p2");
                 })();
                 return result;
             }
@@ -127,7 +127,7 @@ namespace SetupMigration.UI.Model {
                 // after skipping leading entries whose value is null. A key containing the
                 // lowercase "modulename" wins over the others. Without any candidates the result
                 // is "<Unnamed>".
-                var candidates = mapping.Where(x => x.Key.Contains("name", StringComparison.CurrentCultureIgnoreCase)).OrderBy(x => x.Key.Length).SkipWhile(x => x.Value == null).Select(x => x).ToList();
+                var candidates = mapping.Where(x => x.Key.Contains("name", StringComparison.CurrentCultureIgnoreCase)).OrderBy(x => x.Key.Length).SkipWhile(x => x.Value == null).ToList();
                 if(candidates.Any(x => x.Key.Contains("modulename")) == false) {
                     return candidates.Select(x => x.Value.AsString()).DefaultIfEmpty("<Unnamed>").First();
                 } else {
@@ -138,7 +138,7 @@ namespace SetupMigration.UI.Model {
                 if(mapping == null) {
                     return "<Unnamed>";
                 }
-                var candidates = mapping.Where(x => x.Key.Contains("name", StringComparison.CurrentCultureIgnoreCase)).OrderBy(x => x.Key.Length).SkipWhile(x => x.Value == null).Select(x => x).ToList();
+                var candidates = mapping.Where(x => x.Key.Contains("name", StringComparison.CurrentCultureIgnoreCase)).OrderBy(x => x.Key.Length).SkipWhile(x => x.Value == null).ToList();
                 if(candidates.Any(x => x.Key.Contains("modulename")) == false) {
                     return candidates.Select(x => x.Value.Variant.AsString()).DefaultIfEmpty("<Unnamed>").First();
                 } else {
@@ -273,15 +273,15 @@ namespace SetupMigration.UI.Model {
                 }).ToList()
             }).ToList();
             var resultLines = "";
-            foreach(var dataLast in dataList) {
+            foreach(var componentData in dataList) {
                 // The prefix is nine characters wide, for example "│  ├──┬─". The trailing dots
                 // bring the name field to 62 columns, and Math.Max stops the count going negative
                 // when a long identifier would overflow it.
-                var resultFirstLinePrefix = String.Format(@"{0}  {1}──{2}─", '│', dataLast == dataList.Last() ? '└' : '├', dataLast.Lines.Count > 0 ? '┬' : '─');
-                resultLines += resultFirstLinePrefix + " " + dataLast.Text + " " + new string('·', Math.Max(0, 62 - dataLast.Text.Length - resultFirstLinePrefix.Length)) + new string('·', 2) + "·" + new string('·', 62) + " │";
+                var resultFirstLinePrefix = String.Format(@"{0}  {1}──{2}─", '│', componentData == dataList.Last() ? '└' : '├', componentData.Lines.Count > 0 ? '┬' : '─');
+                resultLines += resultFirstLinePrefix + " " + componentData.Text + " " + new string('·', Math.Max(0, 62 - componentData.Text.Length - resultFirstLinePrefix.Length)) + new string('·', 2) + "·" + new string('·', 62) + " │";
                 resultLines += Environment.NewLine;
-                foreach(var data in dataLast.Lines) {
-                    var resultSecondLinePrefix = String.Format(@"{0}  {1}  {2}──{3}─", '│', dataLast == dataList.Last() ? ' ' : '│', data == dataLast.Lines.Last() ? '└' : '├', data.Lines.Count > 0 ? '┬' : '─');
+                foreach(var data in componentData.Lines) {
+                    var resultSecondLinePrefix = String.Format(@"{0}  {1}  {2}──{3}─", '│', componentData == dataList.Last() ? ' ' : '│', data == componentData.Lines.Last() ? '└' : '├', data.Lines.Count > 0 ? '┬' : '─');
                     resultSecondLinePrefix += " ";
                     // The name column shrinks by the prefix length so that prefix plus name still
                     // fit in 62 columns. Splitting on the newline characters leaves empty strings
@@ -299,7 +299,7 @@ namespace SetupMigration.UI.Model {
                             // vertical bar, or a space if this is the last part. That way the tree
                             // lines keep running down beside the wrapped text.
                             resultSecondLinePrefix = resultSecondLinePrefix.Substring(0, 6);
-                            resultSecondLinePrefix += (data == dataLast.Lines.Last() ? ' ' : '│').ToString();
+                            resultSecondLinePrefix += (data == componentData.Lines.Last() ? ' ' : '│').ToString();
                             resultSecondLinePrefix += new string(' ', 2);
                             resultSecondLinePrefix += (data.Lines.Count > 0 ? '│' : ' ').ToString();
                             resultSecondLinePrefix += new string(' ', 2);
@@ -310,7 +310,7 @@ namespace SetupMigration.UI.Model {
                         resultLines += Environment.NewLine;
                     }
                     foreach(var line in data.Lines) {
-                        var resultThirdLinePrefix = String.Format(@"{0}  {1}  {2}  {3}───", '│', dataLast == dataList.Last() ? ' ' : '│', data == dataLast.Lines.Last() ? ' ' : '│', line == data.Lines.Last() ? '└' : '├');
+                        var resultThirdLinePrefix = String.Format(@"{0}  {1}  {2}  {3}───", '│', componentData == dataList.Last() ? ' ' : '│', data == componentData.Lines.Last() ? ' ' : '│', line == data.Lines.Last() ? '└' : '├');
                         resultThirdLinePrefix += " ";
                         var lineText1Lines = WrapText(line.Text1, 62 - resultThirdLinePrefix.Length).Split(Environment.NewLine.ToCharArray()).Where(s => !String.IsNullOrEmpty(s)).ToList();
                         var lineText2Lines = WrapText(line.Text2, 62).Split(Environment.NewLine.ToCharArray()).Where(s => !String.IsNullOrEmpty(s)).ToList();

@@ -11,17 +11,17 @@ namespace SetupMigration.UI.Validators
         {
             // Null counts as empty, and quotes are trimmed and variables expanded as in the view
             // model so the same input passes both.
-            var s = Environment.ExpandEnvironmentVariables((value == null ? "" : value.ToString()).Trim().Trim('"'));
-            if (String.IsNullOrEmpty(s))
+            var path = Environment.ExpandEnvironmentVariables((value == null ? "" : value.ToString()).Trim().Trim('"'));
+            if (String.IsNullOrEmpty(path))
             {
                 return new ValidationResult(false, "Must give a path");                
             }
 
-            if (File.Exists(s))
+            if (File.Exists(path))
             {
                 // Only the ending is checked, so any extension ending in "set" is accepted,
                 // ".xset" and ".set" included.
-                if(Path.GetExtension(s).ToLower().EndsWith("set"))
+                if(Path.GetExtension(path).ToLower().EndsWith("set"))
                     return new ValidationResult(true, null);
                 return new ValidationResult(false, @"given file does not end with the "".xset"" or "".set"" file extension");
             }

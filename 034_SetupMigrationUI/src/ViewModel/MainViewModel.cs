@@ -40,7 +40,7 @@ namespace SetupMigration.UI.ViewModel
             InitializeCommand = new RelayCommand(param => Initialize(), param => true);
         }
 
-        #region Propeties
+        #region Properties
         /// <summary>
         /// Gets and sets the source setup file path.
         /// </summary>
@@ -77,7 +77,7 @@ namespace SetupMigration.UI.ViewModel
         /// </summary>
         public ICommand InitializeCommand { get; set; }
         /// <summary>
-        /// Gets and sets the Command which is exeecuted for opening a dialog to choose GscSetup.set.
+        /// Gets and sets the Command which is executed for opening a dialog to choose GscSetup.set.
         /// </summary>
         public ICommand OpenFileFolderCommand { get; set; }
         /// <summary>
@@ -118,14 +118,12 @@ namespace SetupMigration.UI.ViewModel
         private static string GetExampleInputPath()
         {
             var commonDataPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
-            var result = Path.Combine(commonDataPath, @"GeViScope\GscServer\GscSetup.set");
-            return result;
+            return Path.Combine(commonDataPath, @"GeViScope\GscServer\GscSetup.set");
         }
         private string GetExampleOutputPath()
         {
             var commonDataPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
-            var result = Path.Combine(commonDataPath, @"Ellevia\Server\ElleviaSetup.set");
-            return result;
+            return Path.Combine(commonDataPath, @"Ellevia\Server\ElleviaSetup.set");
         }
 
         private void GscServerSetupPathChanged()
