@@ -33,7 +33,7 @@ namespace SetupMigration.Extensions
                 {
                     // One empty string variant is reused for cleared passwords and all added
                     // server fields.
-                    var starMMI = MigrationVariant.Create(String.Empty, ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType.ElleviaString);
+                    var emptyVariant = MigrationVariant.Create(String.Empty, ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType.ElleviaString);
 
                     foreach ( var param in Mapping )
                     {
@@ -46,7 +46,7 @@ namespace SetupMigration.Extensions
                         else if( param.Key.ICaseStartsWith( "./subtype" ) ) 
                             result.Add( param.Key, MigrationVariant.Create( "SMRP", param.Value.ValueType ) );
                         else if( param.Key.Contains( "Password" ) )
-                            result.Add( param.Key, starMMI );
+                            result.Add( param.Key, emptyVariant );
                         else
                             //General
                             result.Add( param );
@@ -63,10 +63,10 @@ namespace SetupMigration.Extensions
                         // PadLeft keeps three digits.
                         string groupNamePrefix = "Server" + (index + 1).ToString().PadLeft( 3, '0' ) + "_";
                         // Every added server entry shares the same empty string variant.
-                        result.Add( groupNamePrefix + "Alias", starMMI );
-                        result.Add( groupNamePrefix + "Hostname", starMMI );
-                        result.Add( groupNamePrefix + "Password", starMMI );
-                        result.Add( groupNamePrefix + "Username", starMMI );
+                        result.Add( groupNamePrefix + "Alias", emptyVariant );
+                        result.Add( groupNamePrefix + "Hostname", emptyVariant );
+                        result.Add( groupNamePrefix + "Password", emptyVariant );
+                        result.Add( groupNamePrefix + "Username", emptyVariant );
                     }// for ( int index = 40; index != 128; index++ )
                 }
                 catch ( Exception )
