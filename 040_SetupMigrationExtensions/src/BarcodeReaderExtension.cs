@@ -82,7 +82,7 @@ namespace SetupMigration.Extensions {
 
                     // Builds (name, value, type) triples so the defaults below can be listed as a
                     // table.
-                    var PropsToAdd = new Func<string, object, ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType, Tuple<string, object, ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType>>((x1, x2, x3) => Tuple.Create(x1, x2, x3));
+                    var PropsToAdd = new Func<string, object, ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType, Tuple<string, object, ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType>>((name, value, type) => Tuple.Create(name, value, type));
                     var ToAdd = new List<Tuple<string, object, ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType>>() {
                         PropsToAdd("Scanner.Count", scannerIDs.Count, ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType.ElleviaInt32),
                         PropsToAdd($"Area.Count", 0, ALVEZO.Ellevia.Wrapper.DBI.ElleviaNodeType.ElleviaInt32),
