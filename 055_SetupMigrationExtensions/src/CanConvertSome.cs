@@ -16,7 +16,6 @@ namespace SetupMigration.Extensions
         new TACIConverter(), "plugin", "GscTelnetActionCommand");
         }
 
-        /// Converter ///
         /// <summary>
         /// Этот класс обслуживает конвертацию устройств типа
         /// GscTelnetActionCommand
