@@ -232,8 +232,8 @@ namespace SetupMigration.Extensions
                         else              
                         {
                             // Inserts "__gsc__" before the last segment, so "./foo/bar" becomes
-                            // "./foo/__gsc__bar". A key without '/' makes indx -1 and gives
-                            // "/__gsc__" plus the whole key.
+                            // "./foo/__gsc__bar". A key without '/' makes indx -1 and Substring
+                            // throws.
                             var indx = m.Key.LastIndexOf('/');
                             var parentPath = m.Key.Substring(0, indx) + "/__gsc__" + m.Key.Substring(indx + 1);
                             AddToResult(ref result, parentPath, m.Value);
