@@ -96,8 +96,8 @@ namespace SetupMigration.Extensions
 								// The stored password is decrypted with the node id as key
 								// material, so the id must be that of the node the password was
 								// saved under.
-								string bPass = GscEncryptionHelper.DecryptPassword(kvp.Value.Value.BytesValue, NodeID.ToByteArray());
-								var encValue = DBIHelperFunctions.EncodePluginPassword(bPass);
+								string sPass = GscEncryptionHelper.DecryptPassword(kvp.Value.Value.BytesValue, NodeID.ToByteArray());
+								var encValue = DBIHelperFunctions.EncodePluginPassword(sPass);
 								AddToResult(ref resultList, "./Params/connection.passEnc", MigrationVariant.Create(encValue, ElleviaNodeType.ElleviaBytes));
 							}
 							else
