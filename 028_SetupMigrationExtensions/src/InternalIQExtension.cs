@@ -128,20 +128,20 @@ namespace SetupMigration.Extensions
                                     {
                                         if (iter.Key.LastIndexOf(paramPre, StringComparison.CurrentCultureIgnoreCase) >= 0)
                                         {
-                                            var lKeys2 = iter.Key.Substring(iter.Key.LastIndexOf('/') + 1);
-                                            if (gscElleviaParamMap.ContainsKey(lKeys2)) { convertResult[index].Add("./Params/" + gscElleviaParamMap[lKeys2], iter.Value); }
-                                            else { convertResult[index].Add("./Params/__gsc__" + lKeys2, iter.Value); }
+                                            var paramName = iter.Key.Substring(iter.Key.LastIndexOf('/') + 1);
+                                            if (gscElleviaParamMap.ContainsKey(paramName)) { convertResult[index].Add("./Params/" + gscElleviaParamMap[paramName], iter.Value); }
+                                            else { convertResult[index].Add("./Params/__gsc__" + paramName, iter.Value); }
                                         }
                                     }
                                     else
                                     {
-                                        var value = iter.Key.Substring(iter.Key.LastIndexOf('/') + 1);
+                                        var keyEnd = iter.Key.Substring(iter.Key.LastIndexOf('/') + 1);
                                         // Skips past the channel prefix so that, for
                                         // "./modulechannels/0003/id", the rest is "id".
                                         preIndex += prefix.Length;
                                         // Every camera gets its own single channel, so the index
                                         // is rewritten to "0000" and an "id" value is reset to 0.
-                                        convertResult[index].Add("./modulechannels/0000/" + iter.Key.Substring(preIndex), value == "id" ? MigrationVariant.Create(0, ElleviaNodeType.ElleviaInt32) : iter.Value);
+                                        convertResult[index].Add("./modulechannels/0000/" + iter.Key.Substring(preIndex), keyEnd == "id" ? MigrationVariant.Create(0, ElleviaNodeType.ElleviaInt32) : iter.Value);
                                     }
                                 }
                             }
