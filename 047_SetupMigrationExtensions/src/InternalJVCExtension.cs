@@ -201,8 +201,8 @@ namespace SetupMigration.Extensions
                                             // are renamed via gscElleviaParamMap, unknown ones are
                                             // kept with a __gsc__ prefix.
                                             string metaId = kvp.Key.Substring(kvp.Key.LastIndexOf('/') + 1);
-                                            // gscElleviaParamMap is never filled in the shown code, so
-                                            // every parameter currently takes the __gsc__ branch.
+                                            // gscElleviaParamMap is never filled, so every parameter
+                                            // currently takes the __gsc__ branch.
                                             if (gscElleviaParamMap.ContainsKey(metaId))
                                             {
                                                 resultList[idx].Add("./Params/" + gscElleviaParamMap[metaId], kvp.Value);
