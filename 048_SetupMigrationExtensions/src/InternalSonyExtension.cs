@@ -35,7 +35,7 @@ namespace SetupMigration.Extensions
             // The tranlation function for the hardware hirarky path
             public override ExtConversionResult Convert(
                 Guid NodeID,
-                Dictionary<string /* VARAGENDENTITY */, MigrationVariant /* VALUES TEMPLATE */ > Mapping
+                Dictionary<string, MigrationVariant> Mapping
             )
             {
                 List<MigrationMapping>	result = new List<MigrationMapping>();
