@@ -95,9 +95,7 @@ namespace SetupMigration.Extensions
                     throw;
                 }
 
-                // The result carries the converted mapping, with no walkthrough and an empty
-                // string.
-                return new ExtConversionResult(newMapping, default(ExtConversionWalkthrough), "");
+                return new ExtConversionResult(newMapping, ExtConversionWalkthrough.Conversion, "");
             }
         }
     }
