@@ -63,15 +63,15 @@ namespace SetupMigration.Extensions
                         {
                             // The value type is taken from the old entry so the node type stays
                             // the same. The {inc:n} placeholder stays as literal text here.
-                            nm.Add(gscNodeVar.Key, MigrationVariant.Create((object)"Panasonic Ex IPC {inc:n}", gscNodeVar.Value.ValueType));
+                            nm.Add(gscNodeVar.Key, MigrationVariant.Create("Panasonic Ex IPC {inc:n}", gscNodeVar.Value.ValueType));
                         }
                         else if (gscNodeVar.Key.ICaseStartsWith("./Description"))
                         {
-                            nm.Add(gscNodeVar.Key, MigrationVariant.Create((object)"#Panasonic Ex IPC", gscNodeVar.Value.ValueType));
+                            nm.Add(gscNodeVar.Key, MigrationVariant.Create("#Panasonic Ex IPC", gscNodeVar.Value.ValueType));
                         }
                         else if (gscNodeVar.Key.ICaseStartsWith("./SubType"))
                         {
-                            nm.Add(gscNodeVar.Key, MigrationVariant.Create((object)"Panasonic Ex IPC", gscNodeVar.Value.ValueType));
+                            nm.Add(gscNodeVar.Key, MigrationVariant.Create("Panasonic Ex IPC", gscNodeVar.Value.ValueType));
                         }
                         else if (gscNodeVar.Key.ICaseStartsWith("./Inputs") || gscNodeVar.Key.ICaseStartsWith("./Outputs") || gscNodeVar.Key.ICaseStartsWith("./ModuleChannels"))
                         {
@@ -94,7 +94,7 @@ namespace SetupMigration.Extensions
                                     // Stored as an encoded blob, not as a string, under the new
                                     // key.
                                     byte[] passEnc = DBIHelperFunctions.EncodePluginPassword(gscNodeVar.Value.AsString());
-                                    nm.Add("./Params/" + gscElleviaParamMap[sGscName], MigrationVariant.Create((object)passEnc, ElleviaNodeType.ElleviaBytes));
+                                    nm.Add("./Params/" + gscElleviaParamMap[sGscName], MigrationVariant.Create(passEnc, ElleviaNodeType.ElleviaBytes));
                                 }
                                 else
                                 {
