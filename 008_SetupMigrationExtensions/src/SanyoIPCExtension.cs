@@ -95,7 +95,7 @@ namespace SetupMigration.Extensions
                                 { retVal.Add("./Params/" + gscElleviaParamMap[key], item.Value); }
                             }
                             else
-                            { retVal.Add("./Params/__gsc__" + key, item.Value, new MigrationNote() { NoteType = default(MigrationNote.Type) }); }
+                            { retVal.Add("./Params/__gsc__" + key, item.Value, new MigrationNote() { NoteType = MigrationNote.Type.Obsolete }); }
                         }
                     }
                 }
